@@ -1,0 +1,23 @@
+using System.Xml.Serialization;
+
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+[System.SerializableAttribute()]
+[System.Diagnostics.DebuggerStepThroughAttribute()]
+[System.ComponentModel.DesignerCategoryAttribute("code")]
+[XmlType(Namespace = "http://ws.dotmed.welvivex.com/dataexchange/")]
+[XmlRootAttribute("getActiveSubscriptionsResponse", Namespace="http://ws.dotmed.welvivex.com/dataexchange/", IsNullable=false)]
+public class GetActiveSubscriptionsResponse
+{
+
+    private string[] targetField;
+
+    [System.Xml.Serialization.XmlElementAttribute("target", DataType="anyURI")]
+    public string[] target {
+        get {
+            return this.targetField;
+        }
+        set {
+            this.targetField = value;
+        }
+    }
+}
