@@ -141,14 +141,14 @@ namespace AlveVia
             switch (stdType)
             {
                 case "ACC":
-                    return DotMedAdapter.EStudyType.Acc;                    
+                    return DotMedAdapter.EStudyType.ACC;                    
                 case "NCD":
-                    return DotMedAdapter.EStudyType.Ncd;                    
+                    return DotMedAdapter.EStudyType.NCD;                    
                 case "UID":
-                    return DotMedAdapter.EStudyType.Uid;                    
+                    return DotMedAdapter.EStudyType.UID;                    
                 // Unknown text maps to Ncd, the same as "NCD".
                 default:
-                    return DotMedAdapter.EStudyType.Ncd;                    
+                    return DotMedAdapter.EStudyType.NCD;                    
             }     
         }
 

@@ -3,6 +3,26 @@ namespace LineShaftLib {
     
     
     /// <summary>
+    /// Incoming interface of the component: every request reaches the hub as one XML string.
+    /// </summary>
+    [global::System.Runtime.InteropServices.ComImportAttribute()]
+    [global::System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4160)))]
+    [global::System.Runtime.InteropServices.GuidAttribute("5C1E3B8A-7F2D-4C61-9A4E-2B8D0F6A1C37")]
+    public interface ILineShaftInterface {
+        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        [global::System.Runtime.InteropServices.DispIdAttribute(1)]
+        void InvokeAPI([global::System.Runtime.InteropServices.InAttribute()] [global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.BStr)] string bstrXML);
+    }
+    
+    /// <summary>
+    /// Coclass interface of the component, created as LineShaftInterfaceClass.
+    /// </summary>
+    [global::System.Runtime.InteropServices.ComImportAttribute()]
+    [global::System.Runtime.InteropServices.GuidAttribute("5C1E3B8A-7F2D-4C61-9A4E-2B8D0F6A1C37")]
+    public interface LineShaftInterface : ILineShaftInterface {
+    }
+    
+    /// <summary>
     /// Dispatch interface implemented by the managed sink. DispIds 1 and 2 must match the
     /// component's outgoing interface.
     /// </summary>
