@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices.ComTypes;
 using LineShaftLib;
-using LineShaftWrapperFactory;
 
 namespace LineShaftWrapper
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using LineShaftLib;
-using LineShaftWrapperFactory;
 using System.Diagnostics;
 
 namespace LineShaftWrapper
