@@ -68,7 +68,7 @@ namespace ivapiimpl
                 // inside SendMappedFile.
                 if( proc == null )
                 {
-                    throw new ivapi.IVAPIException( ivapi.ErrorType.IVAPI_NULL_API_CONTEXT , "Process is null" );
+                    throw new ivapi.IIVAPIException( ivapi.ErrorType.ET_PROCESSISNULL , "Process is null" );
                 }			
                 return proc; }
         }
@@ -83,7 +83,7 @@ namespace ivapiimpl
         public ContextID()
         {
             m_StudyIdentifier.ID = string.Empty;
-            m_StudyIdentifier.Type = ivapi.EStudyType.NM_STUDY_TYPE;
+            m_StudyIdentifier.Type = ivapi.EStudyType.StudyID;
             proc = new Process();
             // Exited is only raised when EnableRaisingEvents is true, and proc_Exited depends on
             // it for crash and close detection.
@@ -110,11 +110,11 @@ namespace ivapiimpl
             }
             else if (!IsClosed())
             {
-                // An exit after start with no closing message is reported as a close that only
-                // saves the configuration.
+                // An exit after start with no closing message is reported as a close and exit,
+                // so the close handler releases the context.
                 int flags = 0;
                 ivapi.SaveActionList acList = new SaveActionList();
-                acList.EnableAction(ESaveActionID.ID_SAVE_ACTION_CONFIG, true);
+                acList.EnableAction(ESaveActionID.ID_CLOSE_OPTION_CLOSE_STUDY_AND_EXIT, true);
                 flags = acList.ToFlags();
                 OnClose(this, (nint)flags);
             }
@@ -423,7 +423,7 @@ namespace ivapiimpl
             // If creation fails, this throws before anything is mapped or posted.
             if (m_hFileMapping == IntPtr.Zero)
             {
-                throw new ivapi.IVAPIException(ivapi.ErrorType.IVAPI_UNABLE_TO_OPEN_MAPPED_FILE, "Cannot open File for mapping");
+                throw new ivapi.IIVAPIException(ivapi.ErrorType.ET_FILEMAPINGERROR, "Cannot open File for mapping");
             }
 
             m_pViewOfFile = Win32API.MapViewOfFile( m_hFileMapping, 
@@ -436,7 +436,7 @@ namespace ivapiimpl
             unsafe
             {
                 // Copy the text to the memory alloced for it
-                byte* pData = (byte*)m_pViewOfFile.ToPointer();
+                byte* pData = (byte*)((IntPtr)m_pViewOfFile).ToPointer();
                 // Only the low byte of each char is kept, one byte per character.
                 char[] chars =  FileText.ToCharArray();
                 int j = 0;

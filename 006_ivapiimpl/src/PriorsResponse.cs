@@ -18,7 +18,7 @@ namespace ivapiimpl
             m_priors = string.Empty;
             
             // If we are a normal study, get the NCDS
-            if( id.Type == EStudyType.NM_STUDY_TYPE )
+            if( id.Type == EStudyType.StudyID )
             {
                 m_ncds = id.ID;
             }

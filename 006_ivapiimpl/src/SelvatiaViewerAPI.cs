@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text;
 using System.Collections.Specialized;
+using ivapi;
+using CCWUVIntDecl;
 
 namespace ivapiimpl
 {
@@ -146,7 +148,7 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             /* IVAPIPerformaceEnhancment Changes Start */
-            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_USERNAME_PASSWORD_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_USERNAME_PASSWORD_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 		
 			string strMethod="SelvatiaViewerAPI - Login:  name=" + Name + " pswd=***" + " institution=" + Institution + "\n";
@@ -169,7 +171,7 @@ namespace ivapiimpl
 			}
 			catch (WebException e)
 			{
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SERVER_NOT_AVAILABLE, "Web Exception", e);
+				throw new IIVAPIException(ivapi.ErrorType.ET_NOSERVERAVAILABLE, "Web Exception", e);
 			}
 
 			if(-1 != res.Headers.GetKey(0).IndexOf("error_code"))
@@ -177,14 +179,14 @@ namespace ivapiimpl
 				http_req = null;
 				int ErrorCode = 0;
 				try{ErrorCode = int.Parse(res.Headers.Get(0));}
-				catch (Exception e){throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_GENERAL, "#"+res.Headers.Get(0)+" "+res.Headers.Get(1), e);}
+				catch (Exception e){throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "#"+res.Headers.Get(0)+" "+res.Headers.Get(1), e);}
 				
 				switch (ErrorCode)
 				{
 					case 14: 
-						throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_WRONG_LOGIN_DETAILS, "#"+res.Headers.Get(0)+" "+res.Headers.Get(1)); 
+						throw new IIVAPIException(ivapi.ErrorType.ET_USERNOTFOUND, "#"+res.Headers.Get(0)+" "+res.Headers.Get(1)); 
 					default: 
-						throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_GENERAL,"#"+res.Headers.Get(0)+" "+res.Headers.Get(1));
+						throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN,"#"+res.Headers.Get(0)+" "+res.Headers.Get(1));
 				}
 			}
 			
@@ -192,14 +194,14 @@ namespace ivapiimpl
 			sess.ID   = res.Headers["sessionId"] as String;
 			sess.ExID = res.Headers["exid"] as String;
 			if (sess.ID == null)
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_GENERAL, "# null session ID");
+				throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "# null session ID");
 			if (sess.ExID == null)
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_GENERAL, "# null session ExID");
+				throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "# null session ExID");
 			
 			res.Close();
 			http_req = null;
             /* IVAPIPerformaceEnhancment Changes Start */
-            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_USERNAME_PASSWORD_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_USERNAME_PASSWORD_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			return sess;
 		}
@@ -207,7 +209,7 @@ namespace ivapiimpl
         public override ivapi.ISessionID Login(string sUserName, string sTokenID, string sConfigName, string sInstitution)
 	    {
 	        /* IVAPIPerformaceEnhancment Changes Start */
-            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_TOKEN_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_TOKEN_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 
 	        const string method = "GET";
@@ -238,7 +240,7 @@ namespace ivapiimpl
 			}
 			catch (WebException e)
 			{
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SERVER_NOT_AVAILABLE, "Web Exception", e);
+				throw new IIVAPIException(ivapi.ErrorType.ET_NOSERVERAVAILABLE, "Web Exception", e);
 			}
 
 			if (-1 != res.Headers.GetKey(0).IndexOf("error_code"))
@@ -251,15 +253,15 @@ namespace ivapiimpl
 				}
 				catch (Exception e)
 				{
-					throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_GENERAL, "#" + res.Headers.Get(0) + " " + res.Headers.Get(1), e);
+					throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "#" + res.Headers.Get(0) + " " + res.Headers.Get(1), e);
 				}
 
 				switch (ErrorCode)
 				{
 					case 14:
-						throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_WRONG_LOGIN_DETAILS, "#" + res.Headers.Get(0) + " " + res.Headers.Get(1));
+						throw new IIVAPIException(ivapi.ErrorType.ET_USERNOTFOUND, "#" + res.Headers.Get(0) + " " + res.Headers.Get(1));
 					default:
-						throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_GENERAL, "#" + res.Headers.Get(0) + " " + res.Headers.Get(1));
+						throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "#" + res.Headers.Get(0) + " " + res.Headers.Get(1));
 				}
 			}
 
@@ -267,14 +269,14 @@ namespace ivapiimpl
 			sess.ID = res.Headers["sessionId"] as String;
 			sess.ExID = res.Headers["exid"] as String;
 			if (sess.ID == null)
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_GENERAL, "# null session ID");
+				throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "# null session ID");
 			if (sess.ExID == null)
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_GENERAL, "# null session ExID");
+				throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "# null session ExID");
 
 			res.Close();
 			http_req = null;
             /* IVAPIPerformaceEnhancment Changes Start */
-            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_TOKEN_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_TOKEN_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			return sess;
 		}
@@ -285,12 +287,12 @@ namespace ivapiimpl
 									 ivapi.StudyIDPresentation[] comparison_list, bool in_focus, bool on_right)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXT_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXT_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 
             ivapi.IContextID viewingContext = OpenStudyContextEx(session, study, comparison_list, in_focus, on_right, 0);
 
-            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXT_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXT_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 
             return viewingContext;
 		}
@@ -300,7 +302,7 @@ namespace ivapiimpl
 									 ivapi.StudyIDPresentation[] comparison_list, bool in_focus, bool on_right, int languageID)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_LANGID_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_LANGID_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes Start */
             List<KeyValuePair<string, string>> parameters = new List<KeyValuePair<string, string>>();
 			parameters.Add(new KeyValuePair<string, string>("IN_FOCUS"		, in_focus.ToString()	)); 
@@ -309,7 +311,7 @@ namespace ivapiimpl
 
 			ivapi.IContextID viewingContext = OpenStudyContextEx(session, study, comparison_list, parameters);
 
-            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_LANGID_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_LANGID_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 
 			return viewingContext;
 		}
@@ -319,7 +321,7 @@ namespace ivapiimpl
                                      ivapi.StudyIDPresentation[] comparison_list, bool in_focus, bool on_right, int languageID, bool on_cdp)
         //*******************************************************************
         {
-            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_CDP_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_CDP_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
             List<KeyValuePair<string, string>> parameters = new List<KeyValuePair<string, string>>();
             parameters.Add(new KeyValuePair<string, string>("IN_FOCUS", in_focus.ToString()));
@@ -329,7 +331,7 @@ namespace ivapiimpl
 
             ivapi.IContextID viewingContext = OpenStudyContextEx(session, study, comparison_list, parameters);
 
-            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_CDP_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_CDP_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 
             return viewingContext;
         }
@@ -339,12 +341,12 @@ namespace ivapiimpl
 									ivapi.StudyIDPresentation[] comparison_list, List<KeyValuePair<string, string>> parameters)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_PARAMLIST_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_PARAMLIST_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 
             // new viewer - expecting a valid sessionId
 			if (!session.Valid())
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SESSION_NOT_VALID, "Session not valid");
+				throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "Session not valid");
 
 			bool bIsRetrivePriors = (m_RequestPriors == true) && (comparison_list.Length <=0);
 
@@ -417,35 +419,35 @@ namespace ivapiimpl
 						switch (viewingContext.ViewerError())
 						{
 							case 3: // ERR_STD_NOT_FOUND
-								throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_STUDY_ID_NOT_FOUND, "StudyID not found");
+								throw new IIVAPIException(ivapi.ErrorType.ET_STUDY_NOT_FOUND, "StudyID not found");
 	
 							case 4: // ERR_SERVER_UNAVAILABLE
-								throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SERVER_NOT_AVAILABLE, "Server not available");
+								throw new IIVAPIException(ivapi.ErrorType.ET_NOSERVERAVAILABLE, "Server not available");
 								
 							case 5: // ERR_SESSION_INVALID
-								throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SESSION_NOT_VALID, "Session not valid");
+								throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "Session not valid");
 								
 							case 6: // ERR_SESSION_IDLE_TOO_LONG
-								throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SESSION_NOT_VALID, "Session Expired");
+								throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "Session Expired");
 						}
 						viewingContext = null;
 					}
 					CheckAndCloseCurtain();
                     /* IVAPIPerformaceEnhancment Changes Start */
-                    UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_PARAMLIST_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+                    UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_PARAMLIST_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
                     /* IVAPIPerformaceEnhancment Changes End */
 					return viewingContext;
 				}
 				else
-					throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_CANNOT_OPEN_PROCESS, "Cannot Open process");
+					throw new IIVAPIException(ivapi.ErrorType.ET_CANNOTOPENPROCESS, "Cannot Open process");
 			}
 			catch (System.ComponentModel.Win32Exception e)
 			{
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_CANNOT_OPEN_PROCESS, "Cannot Open process", e);
+				throw new IIVAPIException(ivapi.ErrorType.ET_CANNOTOPENPROCESS, "Cannot Open process", e);
 			}
 			catch (System.InvalidOperationException e)
 			{
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_CANNOT_OPEN_PROCESS, "Cannot Open process", e);
+				throw new IIVAPIException(ivapi.ErrorType.ET_CANNOTOPENPROCESS, "Cannot Open process", e);
 			}
 		}
 
@@ -453,63 +455,63 @@ namespace ivapiimpl
 		public override void SwapPanes(ivapi.IContextID context)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.SWAPPANES_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.SWAPPANES_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			string strMethod="SelvatiaViewerAPI - SwapPanes\n";
 			Trace.WriteLine(strMethod);
 
 			if (context.ContextProcess == null) 
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SUBPROCESS_NULL, "Process is null");
+				throw new IIVAPIException(ivapi.ErrorType.ET_PROCESSISNULL, "Process is null");
 			
 			context.SwapPanes();
-            UpdateFunctionTimeDictionary(ShortFunctionNames.SWAPPANES_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.SWAPPANES_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 
 		//*******************************************************************
 		public override void CloseAllViewers()
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSEALLVIEWERS_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSEALLVIEWERS_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			// Close all viewers owned by this api
 			Process[] processes = System.Diagnostics.Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(m_ViewerExecutable));
 		    foreach (Process p in processes)
 				p.Kill();
 			m_Viewers.Clear();
-            UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSEALLVIEWERS_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSEALLVIEWERS_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 
 		//*******************************************************************
 		public override void ChangeStudyUIState(ivapi.ISessionID session, ivapi.IContextID context, ivapi.UIFlags flag)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESTUDYUISTATE_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESTUDYUISTATE_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			switch (flag)
 			{
-				case ivapi.UIFlags.IV_UI_REGULAR:
+				case ivapi.UIFlags.ID_UI_Activate:
 					context.Focus();
 					break;
 						
-				case ivapi.UIFlags.IV_UI_MINIMIZE:
+				case ivapi.UIFlags.ID_UI_Minimize:
 					context.Minimize();
 					break;
 			}
-            UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESTUDYUISTATE_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESTUDYUISTATE_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 
 		//*******************************************************************
 		public override void CloseStudyContext(ivapi.ISessionID session, ivapi.IContextID context, ivapi.SaveActionList list, bool asDone)
 		//*******************************************************************
 		{	
-            UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSESTUDYCONTEXT_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSESTUDYCONTEXT_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 		    string asDoneStr = asDone ? "true" :"false";
 			string strMethod="SelvatiaViewerAPI - CloseStudyContext: session="+session.ID+" asDone="+asDoneStr+"\n";
 			Trace.WriteLine(strMethod);
 
             if (context.ContextProcess == null || context.ContextProcess.HasExited)
-                throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SUBPROCESS_NULL, "Process is null or has exited");
+                throw new IIVAPIException(ivapi.ErrorType.ET_PROCESSISNULL, "Process is null or has exited");
 			
 			if ("1".Equals(GetParameter("USE_CURTAIN")))
 			{
@@ -517,7 +519,7 @@ namespace ivapiimpl
 			}
 			
 			context.Close(list, asDone);
-            UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSESTUDYCONTEXT_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSESTUDYCONTEXT_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 
 		//*******************************************************************
@@ -525,19 +527,19 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             /* IVAPIPerformaceEnhancment Changes Start */
-            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGOUT_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGOUT_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			string strMethod="SelvatiaViewerAPI - Logout: session="+session.ID+"\n";
 			Trace.WriteLine(strMethod);
 
-            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGOUT_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.LOGOUT_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 
 		//*******************************************************************
 		public override void StudyContextInFocus(ivapi.IContextID context, ivapi.ISessionID session)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.STUDYCONTEXTINFOCUS_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.STUDYCONTEXTINFOCUS_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			if (context != null)
 			{
@@ -545,9 +547,9 @@ namespace ivapiimpl
 				Trace.WriteLine(strMethod);
 
 				if (context.ContextProcess == null) 
-					throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SUBPROCESS_NULL, "Process is null");
+					throw new IIVAPIException(ivapi.ErrorType.ET_PROCESSISNULL, "Process is null");
 			}
-            UpdateFunctionTimeDictionary(ShortFunctionNames.STUDYCONTEXTINFOCUS_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.STUDYCONTEXTINFOCUS_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 
 		//*******************************************************************
@@ -636,7 +638,7 @@ namespace ivapiimpl
 			}
 			catch (Exception e)
 			{
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_STUDY_LIST_PARSE, "Error parsing GetPriors response.", e);
+				throw new IIVAPIException(ivapi.ErrorType.ET_PRIORLISTPARSE, "Error parsing GetPriors response.", e);
 			}
 		}
 
@@ -644,10 +646,10 @@ namespace ivapiimpl
 		public override void change_server_ip(String new_ip)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESERVERIP_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESERVERIP_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			m_Server = new_ip;
-            UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESERVERIP_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESERVERIP_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 
 
@@ -655,7 +657,7 @@ namespace ivapiimpl
 		public override ivapi.IStudyList GetPriorList(ivapi.ISessionID session, ivapi.StudyID study)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.GETPRIORLIST_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.GETPRIORLIST_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			string strMethod="SelvatiaViewerAPI - GetPriorList: session="+session.ID+"study= " + study.ID + "\n";
 			Trace.WriteLine(strMethod);
@@ -669,7 +671,7 @@ namespace ivapiimpl
 			res.Close();
 			StudyList listStudies = ParseStudyList(sPriors);
 			
-            UpdateFunctionTimeDictionary(ShortFunctionNames.GETPRIORLIST_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.GETPRIORLIST_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 			return listStudies;
 		}
 
@@ -677,7 +679,7 @@ namespace ivapiimpl
 		public override void DisplayStudy(ivapi.ISessionID session, ivapi.IContextID context, ivapi.StudyIDPresentation[] sl, bool on_right)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.DISPLAYSTUDY_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.DISPLAYSTUDY_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			if (context != null)			
 			{			
@@ -705,14 +707,14 @@ namespace ivapiimpl
 				((ContextID)context).SendMappedFile(outval, cmde);
 
 			}
-            UpdateFunctionTimeDictionary(ShortFunctionNames.DISPLAYSTUDY_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.DISPLAYSTUDY_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 
         //*******************************************************************
         public override void AddComparison(ivapi.ISessionID sessionId, ivapi.IContextID context, ivapi.StudyIDPresentation[] comparisons)
         //*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.ADDCOMPARISON_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.ADDCOMPARISON_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             if (context == null)
             {
                 return;
@@ -734,7 +736,7 @@ namespace ivapiimpl
             }
 
             ((ContextID)context).SendMappedFile(outStr, ESelvatiaViewerAPI.ID_VIEWER_API_CMD_ADD_COMPARISON);
-            UpdateFunctionTimeDictionary(ShortFunctionNames.ADDCOMPARISON_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.ADDCOMPARISON_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
         }
 
 		
@@ -768,11 +770,11 @@ namespace ivapiimpl
             HttpWebResponse res = null;
             switch (ids[0].Type)
             {
-                case ivapi.EStudyType.IV_STUDY_UID:
+                case ivapi.EStudyType.StudyInstanceUID:
                     res = WebResponse(session,
                        "getpriors", "action=" + sPriors + "&studyuid=" + IdsAsString(ids,","), "POST");
                     break;
-                case ivapi.EStudyType.IV_STUDY_ACC:
+                case ivapi.EStudyType.AccessionNumber:
                     res = WebResponse(session,
                     "getpriors", "action=" + sPriors + "&accession=" + IdsAsString(ids,","), "POST");
                     break;
@@ -843,10 +845,10 @@ namespace ivapiimpl
 			String val = string.Empty;
 			switch (study_id.Type)
 			{
-				case ivapi.EStudyType.IV_STUDY_ID:
+				case ivapi.EStudyType.StudyID:
 					val = study_id.ID;
 					break;
-				case ivapi.EStudyType.IV_STUDY_ACC:
+				case ivapi.EStudyType.AccessionNumber:
 					{
                         ivapi.StudyID[] ids = new ivapi.StudyID[] { study_id };
                         PriorsResponse[] results = GetStudyIDAndAnatPriors(session,ids,false, true);
@@ -856,7 +858,7 @@ namespace ivapiimpl
 						}
 					}
 					break;
-				case ivapi.EStudyType.IV_STUDY_UID:
+				case ivapi.EStudyType.StudyInstanceUID:
 					{
                         ivapi.StudyID[] ids = new ivapi.StudyID[] { study_id };
                         PriorsResponse[] results = GetStudyIDAndAnatPriors(session,ids,false, true);
@@ -869,7 +871,7 @@ namespace ivapiimpl
 			}
 
 			if (val.Length == 0)
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_STUDY_ID_NOT_FOUND, "StudyID not found");
+				throw new IIVAPIException(ivapi.ErrorType.ET_STUDY_NOT_FOUND, "StudyID not found");
 
 			return val.TrimStart(new char[] { });
 		}
@@ -883,7 +885,7 @@ namespace ivapiimpl
                 sOutput += " " + presp.m_ncds.Replace(";", " ");
                 if (presp.m_ncds.Length == 0)
                 {
-                    throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_STUDY_ID_NOT_FOUND, "StudyID not found");
+                    throw new IIVAPIException(ivapi.ErrorType.ET_STUDY_NOT_FOUND, "StudyID not found");
                 }
                 sOutput += " " + presp.m_priors.Replace(";", " ");
             }
@@ -905,13 +907,13 @@ namespace ivapiimpl
             {
                 switch (id.Type)
                 {
-                    case ivapi.EStudyType.IV_STUDY_ACC:
+                    case ivapi.EStudyType.AccessionNumber:
                         accStudyIds.Add(id);
                         break;
-                    case ivapi.EStudyType.IV_STUDY_ID:
+                    case ivapi.EStudyType.StudyID:
                         ncdStudyIds.Add(id);
                         break;
-                    case ivapi.EStudyType.IV_STUDY_UID:
+                    case ivapi.EStudyType.StudyInstanceUID:
                         uidStudyIds.Add(id);
                         break;
                 }
@@ -943,7 +945,7 @@ namespace ivapiimpl
             }
 
 			if (val.Length == 0)
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_STUDY_ID_NOT_FOUND, "StudyID not found");
+				throw new IIVAPIException(ivapi.ErrorType.ET_STUDY_NOT_FOUND, "StudyID not found");
 
 			return val;
 		}
@@ -953,7 +955,7 @@ namespace ivapiimpl
 		public override void MarkStudy(ivapi.ISessionID session, ivapi.StudyID study, ivapi.EMarkStudyID mark)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.MARKSTUDY_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.MARKSTUDY_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			string strMethod="SelvatiaViewerAPI - MarkStudy: session="+session.ID+"study= " + study.ID + mark+"\n";
 			Trace.WriteLine(strMethod);
@@ -961,27 +963,27 @@ namespace ivapiimpl
 			String sAction = string.Empty;
 			switch (mark)
 			{
-				case ivapi.EMarkStudyID.IV_MARK_STUDY_DICTATED: 
+				case ivapi.EMarkStudyID.ID_MARK_STUDY_AS_DICTATED: 
 					sAction = "markDictated";
 					break;
-				case ivapi.EMarkStudyID.IV_MARK_STUDY_REVIEWED: 
+				case ivapi.EMarkStudyID.ID_MARK_STUDY_AS_REVIEWED: 
 					sAction = "markReviewed";
 					break;
-				case ivapi.EMarkStudyID.IV_UNMARK_STUDY_DICTATED: 
+				case ivapi.EMarkStudyID.ID_UNMARK_STUDY_AS_DICTATED: 
 					sAction = "unMarkDictated";
 					break;
-				case ivapi.EMarkStudyID.IV_UNMARK_STUDY_REVIEWED:
+				case ivapi.EMarkStudyID.ID_UNMARK_STUDY_AS_REVIEWED:
 					sAction = "unMarkReviewed";
 					break;
 			}
 			if (sAction.Length == 0)
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_ILLEGAL_STUDY_MARK, "Illegal study mark");
+				throw new IIVAPIException(ivapi.ErrorType.ET_ERROR_IN_PARAMETERS, "Illegal study mark");
 
 			String id = StudyId2Id(session, study);
 			HttpWebResponse res = WebResponse(session, 
 				"modifystudy", "action=" + sAction + "&id=" + id, "GET"); 
 			res.Close();
-            UpdateFunctionTimeDictionary(ShortFunctionNames.MARKSTUDY_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.MARKSTUDY_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 
 		//*******************************************************************
@@ -1008,7 +1010,7 @@ namespace ivapiimpl
 		{
 			if (sFile.Length == 0)
 			{
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_STUDY_LIST_MISSING_DATA, "'Number of Studies=' not found");	
+				throw new IIVAPIException(ivapi.ErrorType.ET_PRIORLISTEMPTY, "'Number of Studies=' not found");	
 			}
 			StudyList list = new StudyList();
 			const string Num = "Number of Studies=";
@@ -1016,7 +1018,7 @@ namespace ivapiimpl
 			// find number of studies
 			pos = sFile.IndexOf(Num);
 			if (-1 == pos)
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_STUDY_LIST_PARSE, "'Number of Studies=' not found");
+				throw new IIVAPIException(ivapi.ErrorType.ET_PRIORLISTPARSE, "'Number of Studies=' not found");
 			// remove 'Num' string
 			sFile  = sFile.Remove(0, pos + Num.Length);
 			// read number of studies
@@ -1084,7 +1086,7 @@ namespace ivapiimpl
 		private void Context_OnClose(ivapi.IContextID context, IntPtr cmd)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSESTUDYCONTEXT_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_CALLBACK_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSESTUDYCONTEXT_API, ivapi.PerfDataUpdateType.CALLBACKTIME, get_current_time());
 		    
             bool bShutDown = false;
 
@@ -1178,19 +1180,19 @@ namespace ivapiimpl
 		public override void AcknowledgeReport(ivapi.IContextID context, bool flag, string sTransactionID)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_TRANSID_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_TRANSID_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			context.AcknowledgeReport(flag, sTransactionID);
-            UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_TRANSID_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_TRANSID_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 		//*******************************************************************
 		public override void AcknowledgeReport(ivapi.IContextID context, bool flag)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			context.AcknowledgeReport(flag);
-            UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
 
 		//*******************************************************************
@@ -1210,7 +1212,7 @@ namespace ivapiimpl
 		{
 			// new viewer - expecting a valid sessionId
 			if (!session.Valid())
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SESSION_NOT_VALID, "Session not valid");
+				throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "Session not valid");
 
             string id = session.SessionEx();
 
@@ -1248,21 +1250,21 @@ namespace ivapiimpl
 						Message = string.Empty;
 					int ErrorCode = 0;
 					try{ErrorCode = int.Parse(Code);}
-					catch (Exception e){throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_GENERAL, "#"+Code+" "+Message, e);}
+					catch (Exception e){throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "#"+Code+" "+Message, e);}
 				
 					switch (ErrorCode)
 					{
 						case 12: 
 							Message = Message == string.Empty ? " Session not found " : Message;
-							throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SESSION_NOT_VALID, "#"+Code+" "+Message); 
+							throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "#"+Code+" "+Message); 
 						case 13:
 							Message = Message == string.Empty ? " Session expired " : Message;
-							throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SESSION_NOT_VALID, "#"+Code+" "+Message); 
+							throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "#"+Code+" "+Message); 
 						case 14:
 							Message = Message == string.Empty ? " User not found " : Message;
-							throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_WRONG_LOGIN_DETAILS, "#"+Code+" "+Message); 
+							throw new IIVAPIException(ivapi.ErrorType.ET_USERNOTFOUND, "#"+Code+" "+Message); 
 						default: 
-							throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_GENERAL, "#"+Code+" "+Message); 
+							throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "#"+Code+" "+Message); 
 					}
 				}
 				return res;
@@ -1270,9 +1272,9 @@ namespace ivapiimpl
 			catch (WebException e)
 			{
 				if (e.Status == WebExceptionStatus.ConnectFailure)
-					throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SERVER_NOT_AVAILABLE, "Server not available", e);
+					throw new IIVAPIException(ivapi.ErrorType.ET_NOSERVERAVAILABLE, "Server not available", e);
 				else
-					throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SERVER_NOT_AVAILABLE, "Web Exception", e); // unknown exception
+					throw new IIVAPIException(ivapi.ErrorType.ET_NOSERVERAVAILABLE, "Web Exception", e); // unknown exception
 			}
 		}
 
@@ -1297,7 +1299,7 @@ namespace ivapiimpl
 			
 			// new viewer - expecting a valid sessionId
 			if (!session.Valid())
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SESSION_NOT_VALID, "Session not valid");
+				throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "Session not valid");
 
 			CheckAndCloseCurtain();
 			
@@ -1362,10 +1364,10 @@ namespace ivapiimpl
 		public override ivapi.IContextID LaunchViewer(ivapi.ISessionID session)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes Start */
             ivapi.IContextID viewer = LaunchViewer(session, new List<KeyValuePair<string, string>>());
-            UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 			return viewer;
 		}
 
@@ -1373,11 +1375,11 @@ namespace ivapiimpl
 		public override ivapi.IContextID LaunchViewer(ivapi.ISessionID session, List<KeyValuePair<string, string>> inputSwitchList)
 		//*******************************************************************
 		{
-            UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_INPUTSWITCHLIST_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_INPUTSWITCHLIST_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 			// new viewer - expecting a valid sessionId
 			if (!session.Valid())
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_SESSION_NOT_VALID, "Session not valid");
+				throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "Session not valid");
 			
 			string id = session.SessionEx();
             ContextID viewingContext = new ContextID();
@@ -1423,21 +1425,21 @@ namespace ivapiimpl
 					}
 					CheckAndCloseCurtain();
                     /* IVAPIPerformaceEnhancment Changes Start */
-                    UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_INPUTSWITCHLIST_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+                    UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_INPUTSWITCHLIST_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
                     /* IVAPIPerformaceEnhancment Changes End */
 
 					return viewingContext;
 				}
 				else
-					throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_CANNOT_OPEN_PROCESS, "Cannot Open process");
+					throw new IIVAPIException(ivapi.ErrorType.ET_CANNOTOPENPROCESS, "Cannot Open process");
 			}
 			catch (System.ComponentModel.Win32Exception e)
 			{
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_CANNOT_OPEN_PROCESS, "Cannot Open process", e);
+				throw new IIVAPIException(ivapi.ErrorType.ET_CANNOTOPENPROCESS, "Cannot Open process", e);
 			}
 			catch (System.InvalidOperationException e)
 			{
-				throw new IVAPIException(ivapi.ErrorType.IVAPI_ERR_CANNOT_OPEN_PROCESS, "Cannot Open process", e);
+				throw new IIVAPIException(ivapi.ErrorType.ET_CANNOTOPENPROCESS, "Cannot Open process", e);
 			}
 		}
 
@@ -1448,7 +1450,7 @@ namespace ivapiimpl
 			try
 			{
                 /* IVAPIPerformaceEnhancment Changes Start */
-                UpdateFunctionTimeDictionary(ShortFunctionNames.SETPARAMETER_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+                UpdateFunctionTimeDictionary(ShortFunctionNames.SETPARAMETER_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
                 /* IVAPIPerformaceEnhancment Changes End */
 
 				EViewerParameters parameter = (EViewerParameters)Enum.Parse(typeof(EViewerParameters), ParameterName.Trim().Replace("/", "").Replace("-", ""), true);
@@ -1549,7 +1551,7 @@ namespace ivapiimpl
 					    break;
 				}
                 /* IVAPIPerformaceEnhancment Changes Start */
-                UpdateFunctionTimeDictionary(ShortFunctionNames.SETPARAMETER_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+                UpdateFunctionTimeDictionary(ShortFunctionNames.SETPARAMETER_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
                 /* IVAPIPerformaceEnhancment Changes End */
 			}
 			catch (ArgumentException)
@@ -1567,7 +1569,7 @@ namespace ivapiimpl
 					}
 				}
                 /* IVAPIPerformaceEnhancment Changes Start */
-                UpdateFunctionTimeDictionary(ShortFunctionNames.SETPARAMETER_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+                UpdateFunctionTimeDictionary(ShortFunctionNames.SETPARAMETER_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
                 /* IVAPIPerformaceEnhancment Changes End */
 			}
 		}
@@ -1740,7 +1742,7 @@ namespace ivapiimpl
         public override bool RemoveParameter(string ParameterName)
         //*******************************************************************
         {
-            UpdateFunctionTimeDictionary(ShortFunctionNames.REMOVEPARAMETER_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.REMOVEPARAMETER_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
 
             // remove all switches starting with / or -
@@ -1748,12 +1750,12 @@ namespace ivapiimpl
             {
                 if (viewerSwitches.ContainsKey(ParameterName))
                 {
-                    UpdateFunctionTimeDictionary(ShortFunctionNames.REMOVEPARAMETER_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+                    UpdateFunctionTimeDictionary(ShortFunctionNames.REMOVEPARAMETER_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
                     return viewerSwitches.Remove(ParameterName);
                 }
             }
 
-            UpdateFunctionTimeDictionary(ShortFunctionNames.REMOVEPARAMETER_API, ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+            UpdateFunctionTimeDictionary(ShortFunctionNames.REMOVEPARAMETER_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
             return false;
         }
 
@@ -1777,7 +1779,7 @@ namespace ivapiimpl
         //*******************************************************************
         {
             UpdateFunctionTimeDictionary(ShortFunctionNames.CDIMPORT_API, 
-                                                ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, 
+                                                ivapi.PerfDataUpdateType.START_TIME, 
                                                 get_current_time());
             string viewerFolder = "";
             if(m_ViewerExecutable.Length > 0)
@@ -1805,7 +1807,7 @@ namespace ivapiimpl
                 }
                 else
                 {
-                    throw new IVAPIException(ivapi.ErrorType.CD_IMPORT_MIV2_ERR_EXE_FILE_NOT_FOUND, exeFilePath + " not found!");
+                    throw new IIVAPIException(ivapi.ErrorType.ET_CDIMPORT_NOT_FOUND, exeFilePath + " not found!");
                 }
             }
             else
@@ -1821,11 +1823,11 @@ namespace ivapiimpl
                 }
                 else
                 {
-                    throw new IVAPIException(ivapi.ErrorType.CD_IMPORT_MIV2_ERR_EXE_FILE_NOT_FOUND, exeFilePath + " not found!");
+                    throw new IIVAPIException(ivapi.ErrorType.ET_CDIMPORT_NOT_FOUND, exeFilePath + " not found!");
                 }
             }
             UpdateFunctionTimeDictionary(ShortFunctionNames.CDIMPORT_API, 
-                                                ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, get_current_time());
+                                                ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 
 
         }
@@ -1834,7 +1836,7 @@ namespace ivapiimpl
         //*******************************************************************
         {
             UpdateFunctionTimeDictionary(ShortFunctionNames.DICOMIMPORT_API, 
-                                                ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME, 
+                                                ivapi.PerfDataUpdateType.START_TIME, 
                                                 get_current_time());
             string viewerFolder = "";
             if(m_ViewerExecutable.Length > 0)
@@ -1862,7 +1864,7 @@ namespace ivapiimpl
                 }
                 else
                 {
-                    throw new IVAPIException(ivapi.ErrorType.DICOM_IMPORT_MIV2_ERR_EXE_FILE_NOT_FOUND, exeFilePath + " not found!");
+                    throw new IIVAPIException(ivapi.ErrorType.ET_DICOM_IMPORT_NOT_FOUND, exeFilePath + " not found!");
                 }
             }
             else
@@ -1881,11 +1883,11 @@ namespace ivapiimpl
                 else
                 {
 
-                    throw new IVAPIException(ivapi.ErrorType.DICOM_IMPORT_MIV2_ERR_EXE_FILE_NOT_FOUND, exeFilePath + " not found!");
+                    throw new IIVAPIException(ivapi.ErrorType.ET_DICOM_IMPORT_NOT_FOUND, exeFilePath + " not found!");
                 }
             }
             UpdateFunctionTimeDictionary(ShortFunctionNames.DICOMIMPORT_API, 
-                                                ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME, 
+                                                ivapi.PerfDataUpdateType.END_TIME, 
                                                 get_current_time());
         }
 
@@ -2067,13 +2069,13 @@ namespace ivapiimpl
 
                 switch(ePerfDataUpdateType)
                 {
-                    case ivapi.PerfDataUpdateType.PERFORMANCE_DATA_START_TIME:
+                    case ivapi.PerfDataUpdateType.START_TIME:
                     {
                         objPerfData.m_dStartTime = dValue;
                         objPerfData.m_dEndTime = 0;
                         break;
                     }
-                    case ivapi.PerfDataUpdateType.PERFORMANCE_DATA_END_TIME:
+                    case ivapi.PerfDataUpdateType.END_TIME:
                     {
                         objPerfData.m_dEndTime = dValue;
                         if (objPerfData.m_dEndTime > objPerfData.m_dStartTime && objPerfData.m_dStartTime != 0)
@@ -2084,7 +2086,7 @@ namespace ivapiimpl
                         }
                         break;
                     }
-                    case ivapi.PerfDataUpdateType.PERFORMANCE_DATA_CALLBACK_START_TIME:
+                    case ivapi.PerfDataUpdateType.CALLBACKTIME:
                     {
                         if (dValue > objPerfData.m_dStartTime && objPerfData.m_dStartTime != 0)
                         {
