@@ -176,6 +176,7 @@ namespace ivapiimpl
 
 			if(-1 != res.Headers.GetKey(0).IndexOf("error_code"))
 			{
+				res.Close();
 				http_req = null;
 				int ErrorCode = 0;
 				try{ErrorCode = int.Parse(res.Headers.Get(0));}
@@ -245,6 +246,7 @@ namespace ivapiimpl
 
 			if (-1 != res.Headers.GetKey(0).IndexOf("error_code"))
 			{
+				res.Close();
 				http_req = null;
 				int ErrorCode = 0;
 				try
@@ -870,7 +872,7 @@ namespace ivapiimpl
 					break;
 			}
 
-			if (val.Length == 0)
+			if (val.Trim().Length == 0)
 				throw new IIVAPIException(ivapi.ErrorType.ET_STUDY_NOT_FOUND, "StudyID not found");
 
 			return val.TrimStart(new char[] { });
@@ -1246,6 +1248,7 @@ namespace ivapiimpl
 				String Message	= res.Headers.Get("error_message");
 				if (Code != null)
 				{
+					res.Close();
 					if (Message == null)
 						Message = string.Empty;
 					int ErrorCode = 0;
