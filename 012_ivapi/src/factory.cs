@@ -38,7 +38,7 @@ namespace ivapi
       m_APIDll = "ivapiimpl.dll";
       m_ViewerExecutable = "Miv2Lib.exe";
 
-      if (path.Length > 0)
+      if (!string.IsNullOrEmpty(path))
       {
 	if (Directory.Exists(path))
 	{
