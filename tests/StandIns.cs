@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using LineShaftLib;
+using Xunit;
+
+namespace ObdaNia.Tests
+{
+    /// <summary>
+    /// A stand-in program of bin/ started for a test, on a free loopback port; it has started once
+    /// it prints its first line.
+    /// </summary>
+    public class StandIn : IDisposable
+    {
+        public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+        public readonly int Port = FreePort();
+        readonly Process m_process;
+
+        public StandIn(string runtime, string arguments)
+        {
+            var start = new ProcessStartInfo(runtime, arguments.Replace("{port}", Port.ToString())) { UseShellExecute = false, RedirectStandardOutput = true };
+            m_process = Process.Start(start);
+            m_process.StandardOutput.ReadLine();
+        }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        public void Kill()
+        {
+            m_process.Kill();
+            m_process.WaitForExit();
+        }
+
+        public virtual void Dispose()
+        {
+            if (!m_process.HasExited) Kill();
+        }
+    }
+
+    /// <summary>The viewer-server stand-in, serving bin/viewer-data.ini at 127.0.0.1:Port.</summary>
+    public sealed class ViewerServerProcess : StandIn
+    {
+        public string Server { get { return "127.0.0.1:" + Port; } }
+
+        public ViewerServerProcess() : base("mono", "\"" + Path.Combine(Bin, "ViewerServer.exe") + "\" {port}") { }
+    }
+
+    /// <summary>
+    /// The LineShaft hub stand-in (bin/LineShaft.exe), under a copy of the mono runtime named
+    /// LineShaft, since the wrappers attach only to a process of that name.
+    /// </summary>
+    public sealed class HubProcess : StandIn
+    {
+        public HubProcess() : base(Runtime(), "\"" + Path.Combine(Bin, "LineShaft.exe") + "\"") { }
+
+        static string Runtime()
+        {
+            string runtime = Path.Combine(Bin, "LineShaft");
+            if (!File.Exists(runtime)) File.Copy(Process.GetCurrentProcess().MainModule.FileName, runtime);
+            Environment.SetEnvironmentVariable("LINESHAFT_PORT", FreePort().ToString());
+            return runtime;
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            Environment.SetEnvironmentVariable("LINESHAFT_PORT", null);
+        }
+    }
+
+    /// <summary>A connection to the hub as the plug-ins have it, collecting what is delivered to it.</summary>
+    public sealed class HubConnection : _ILineShaftInterfaceEvents
+    {
+        public readonly LineShaftInterfaceClass Hub = new LineShaftInterfaceClass();
+        readonly BlockingCollection<string> m_received = new BlockingCollection<string>();
+
+        public HubConnection()
+        {
+            System.Runtime.InteropServices.ComTypes.IConnectionPoint point;
+            Guid events = typeof(_ILineShaftInterfaceEvents).GUID;
+            Hub.FindConnectionPoint(ref events, out point);
+            int cookie;
+            point.Advise(this, out cookie);
+        }
+
+        public string Next()
+        {
+            string xml;
+            Assert.True(m_received.TryTake(out xml, 5000), "nothing delivered");
+            return xml;
+        }
+
+        public void Notify(string bstrXML) { m_received.Add(bstrXML); }
+        public void Ping() { }
+    }
+}
