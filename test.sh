@@ -11,4 +11,4 @@ dotnet restore ObdaNia.sln
 dotnet build ObdaNia.sln --no-restore
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 export MONO_IOMAP=all
-xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/ObdaNia.Tests.dll "$@"
+xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/ObdaNia.Tests.dll -noshadow "$@"

@@ -27,6 +27,14 @@ namespace ObdaNia.Tests
             m_process.StandardOutput.ReadLine();
         }
 
+        /// <summary>A copy of the mono runtime in bin/, so that what it runs has the process name given.</summary>
+        public static string NamedRuntime(string name)
+        {
+            string runtime = Path.Combine(Bin, name);
+            if (!File.Exists(runtime)) File.Copy(Process.GetCurrentProcess().MainModule.FileName, runtime);
+            return runtime;
+        }
+
         public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -38,13 +46,13 @@ namespace ObdaNia.Tests
 
         public void Kill()
         {
-            m_process.Kill();
+            if (!m_process.HasExited) m_process.Kill();
             m_process.WaitForExit();
         }
 
         public virtual void Dispose()
         {
-            if (!m_process.HasExited) Kill();
+            Kill();
         }
     }
 
@@ -54,6 +62,12 @@ namespace ObdaNia.Tests
         public string Server { get { return "127.0.0.1:" + Port; } }
 
         public ViewerServerProcess() : base("mono", "\"" + Path.Combine(Bin, "ViewerServer.exe") + "\" {port}") { }
+    }
+
+    /// <summary>The echo workstation stand-in (bin/EchoLoader.exe) under the process name EchoLoader.</summary>
+    public sealed class EchoLoaderProcess : StandIn
+    {
+        public EchoLoaderProcess() : base(NamedRuntime("EchoLoader"), "\"" + Path.Combine(Bin, "EchoLoader.exe") + "\" 7.1") { }
     }
 
     /// <summary>
@@ -66,10 +80,8 @@ namespace ObdaNia.Tests
 
         static string Runtime()
         {
-            string runtime = Path.Combine(Bin, "LineShaft");
-            if (!File.Exists(runtime)) File.Copy(Process.GetCurrentProcess().MainModule.FileName, runtime);
             Environment.SetEnvironmentVariable("LINESHAFT_PORT", FreePort().ToString());
-            return runtime;
+            return NamedRuntime("LineShaft");
         }
 
         public override void Dispose()

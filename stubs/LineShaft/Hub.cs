@@ -85,15 +85,16 @@ namespace LineShaftHub
                     {
                         Handle(connection, xml);
                     }
-                    catch (XmlException ex)
+                    catch (Exception ex) when (!(ex is IOException))
                     {
-                        Console.WriteLine("Unreadable request: " + ex.Message);
+                        Console.Error.WriteLine("Unreadable request: " + ex.Message);
                     }
                     connection.Send("");
                 }
             }
-            catch (IOException)
+            catch (Exception)
             {
+                // The connection is gone.
             }
             finally
             {
