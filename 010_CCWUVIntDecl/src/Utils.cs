@@ -222,7 +222,7 @@ namespace CCWUVIntDecl
                     }
                     // These names are fixed and do not come from the file.
                     declDllName = "CCWUVIntDecl";
-                    implDllName = "VelviRenCCWUVIntImpl.dll";
+                    implDllName = Declarations.ClientAPI_ImplDllDefaultName;
                     viewerExeName = "MIV2Lib.exe";
                 }
 
