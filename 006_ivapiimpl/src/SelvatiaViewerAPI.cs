@@ -418,6 +418,7 @@ namespace ivapiimpl
 
 					if (viewingContext.IsClosed() && !viewingContext.IsStarted())
 					{
+						viewingContext.Dispose(); // release handlers
 						switch (viewingContext.ViewerError())
 						{
 							case 3: // ERR_STD_NOT_FOUND
@@ -445,10 +446,12 @@ namespace ivapiimpl
 			}
 			catch (System.ComponentModel.Win32Exception e)
 			{
+				viewingContext.Dispose(); // release in case of error
 				throw new IIVAPIException(ivapi.ErrorType.ET_CANNOTOPENPROCESS, "Cannot Open process", e);
 			}
 			catch (System.InvalidOperationException e)
 			{
+				viewingContext.Dispose(); // release in case of error
 				throw new IIVAPIException(ivapi.ErrorType.ET_CANNOTOPENPROCESS, "Cannot Open process", e);
 			}
 		}
@@ -1438,10 +1441,12 @@ namespace ivapiimpl
 			}
 			catch (System.ComponentModel.Win32Exception e)
 			{
+				viewingContext.Dispose(); // release in case of error
 				throw new IIVAPIException(ivapi.ErrorType.ET_CANNOTOPENPROCESS, "Cannot Open process", e);
 			}
 			catch (System.InvalidOperationException e)
 			{
+				viewingContext.Dispose(); // release in case of error
 				throw new IIVAPIException(ivapi.ErrorType.ET_CANNOTOPENPROCESS, "Cannot Open process", e);
 			}
 		}
