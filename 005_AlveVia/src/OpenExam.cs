@@ -146,7 +146,7 @@ namespace AlveVia
                     return DotMedAdapter.EStudyType.NCD;                    
                 case "UID":
                     return DotMedAdapter.EStudyType.UID;                    
-                // Unknown text maps to Ncd, the same as "NCD".
+                // Unknown text maps to NCD, the same as "NCD".
                 default:
                     return DotMedAdapter.EStudyType.NCD;                    
             }     
