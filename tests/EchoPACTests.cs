@@ -23,6 +23,8 @@ namespace ObdaNia.Tests
         public void Dispose()
         {
             EchoPACWcfWrapper.plugin.ExecuteTerminationOfPolling();
+            // A poll already under way still runs, on the plug-in's shared connection.
+            System.Threading.Thread.Sleep(500);
             if (m_workstation != null) m_workstation.Dispose();
             File.Delete(Config);
         }
@@ -36,9 +38,11 @@ namespace ObdaNia.Tests
         void Expect(string answer)
         {
             string next;
+            string seen = "";
             do
             {
-                Assert.True(m_answers.TryTake(out next, 10000), "no answer " + answer);
+                Assert.True(m_answers.TryTake(out next, 10000), "no answer " + answer + " after: " + seen);
+                seen += next + " | ";
             } while (next != answer);
         }
 
@@ -77,6 +81,8 @@ namespace ObdaNia.Tests
         {
             m_wrapper.ProcessMessage("Version");
             Expect("****************    OpenTimeout = 00:00:30    *******************");
+            // Mono's net.tcp can drop a message while another connection of the process still talks.
+            Expect("SWVersion,0,7.1");
 
             WriteConfig("<add key=\"EchoPACPollingEnabled\" value=\"false\"/><add key=\"EchoPACConnectionTimeout\" value=\"5\"/>");
             var wrapper = new EchoPACWcfWrapper(answer => m_answers.Add(new string(answer)), "");

@@ -24,7 +24,7 @@ namespace ObdaNia.Tests
         {
             var start = new ProcessStartInfo(runtime, arguments.Replace("{port}", Port.ToString())) { UseShellExecute = false, RedirectStandardOutput = true };
             m_process = Process.Start(start);
-            m_process.StandardOutput.ReadLine();
+            if (m_process.StandardOutput.ReadLine() == null) throw new InvalidOperationException(runtime + " " + arguments + " did not start");
         }
 
         /// <summary>A copy of the mono runtime in bin/, so that what it runs has the process name given.</summary>
@@ -61,7 +61,7 @@ namespace ObdaNia.Tests
     {
         public string Server { get { return "127.0.0.1:" + Port; } }
 
-        public ViewerServerProcess() : base("mono", "\"" + Path.Combine(Bin, "ViewerServer.exe") + "\" {port}") { }
+        public ViewerServerProcess(string authenticationService = "") : base("mono", "\"" + Path.Combine(Bin, "ViewerServer.exe") + "\" {port} \"\" " + authenticationService) { }
     }
 
     /// <summary>The echo workstation stand-in (bin/EchoLoader.exe) under the process name EchoLoader.</summary>

@@ -152,23 +152,53 @@ namespace LineShaftHub
             foreach (Connection receiver in receivers) receiver.Send(notification);
         }
 
-        /// <summary>The plug-ins inside the hub answer the context control messages addressed to them.</summary>
+        /// <summary>
+        /// The plug-ins inside the hub answer what is addressed to them: the plug-in manager loads
+        /// and closes plug-ins, the viewer plug-in takes context requests, and the reporting
+        /// plug-in passes operations on. Answers go to the requester's response topic
+        /// (OWNERINSTANCE.topic) with the request's MESSAGE_ID.
+        /// </summary>
         static void PlayPlugin(PublishRequest request)
         {
+            string owner = request.GetDataElementString("OWNERINSTANCE");
+            if (request.topic.name == "LS_PLUGIN_LOAD" || request.topic.name == "LS_PLUGIN_CLOSE")
+            {
+                Answer(owner + "." + request.topic.name + "_RESPONSE", "LineShaftPluginManager", request);
+            }
             if (request.topic.name != "CTX_CTRL_MESSAGE") return;
             string module = request.GetDataElementString("MODULENAME");
             if (module == "ReportingPlugin")
             {
                 // The reporting application's answer to an operation is the operation itself.
-                Answer(s_adapter.CreatePublishXml("LS_REPORTING_TOPIC", module, "OPERATION", request.GetDataElementString("OPERATION")));
+                Publish(null, s_adapter.CreatePublishXml("LS_REPORTING_TOPIC", module, "OPERATION", request.GetDataElementString("OPERATION")));
+            }
+            else if (module == "ViewerPlugin")
+            {
+                PublishRequest context = s_adapter.GetSourcePublishRequest(request);
+                Answer(owner + ".LS_PLUGIN_SETCONTEXT_RESPONSE", module, context);
+                // A study opened in the viewer becomes the patient context: "item*TYPE:id,...".
+                string exam = context.GetDataElementString("EXAM_IDENT");
+                if (exam.Contains("*"))
+                {
+                    string[] current = exam.Substring(exam.IndexOf('*') + 1).Split(',')[0].Split(new[] { ':' }, 2);
+                    string field = current[0] == "ACC" ? "ACC_NUM" : current[0] == "UID" ? "STUDY_INSTID" : "STUDY_ID";
+                    Publish(null, s_adapter.CreatePublishXml("CCWUVINTPLUGINCONTEXT", module, field, current[1]));
+                }
             }
         }
 
-        static void Answer(string xml)
+        static void Answer(string topic, string source, PublishRequest request)
+        {
+            var answer = new PublishRequest { topic = new Topic { name = topic }, source = source };
+            answer.AddDataElementLong("MESSAGE_ID", DataType.LONG, DeliveryType.LONG, request.GetDataElementLong("MESSAGE_ID"));
+            Publish(null, s_adapter.SerializePublishRequest(answer, true));
+        }
+
+        static void Publish(Connection from, string xml)
         {
             var doc = new XmlDocument();
             doc.LoadXml(xml);
-            Publish(null, doc);
+            Publish(from, doc);
         }
 
         static XmlElement Element(XmlElement parent, string localName)

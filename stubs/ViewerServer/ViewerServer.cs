@@ -3,18 +3,29 @@
 // (getoncall, getsessionbytoken, getoncallbysession, getpriors, studylist, modifystudy) from the
 // users and studies of a data file (viewer-data.ini beside it, or the file named after the port).
 // Errors go in the response headers error_code and error_message, the first headers of the answer.
-//   usage: ViewerServer.exe <port> [data file]
+// A token login is checked with the simulator's authentication mock service (AuthenticateWithToken)
+// when its address is given, otherwise with the user's token in the data file.
+//   usage: ViewerServer.exe <port> [data file] [authentication service address]
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.ServiceModel;
 using System.Text;
 using System.Threading;
 
 namespace ViewerServer
 {
+    /// <summary>The contract of the simulator's authentication mock service.</summary>
+    [ServiceContract]
+    interface IPreLoginService
+    {
+        [OperationContract]
+        string AuthenticateWithToken(string token);
+    }
+
     class Answer
     {
         public readonly List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
@@ -35,13 +46,15 @@ namespace ViewerServer
 
         /// <summary>The sections of the data file, by their header, e.g. "USER alice" or "STUDY 1001".</summary>
         static Dictionary<string, Dictionary<string, string>> s_data;
+        static string s_authenticationService;
         static readonly Dictionary<string, string> s_sessions = new Dictionary<string, string>();
         static int s_lastSession;
 
         static void Main(string[] args)
         {
             int port = int.Parse(args[0]);
-            string dataFile = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "viewer-data.ini");
+            string dataFile = args.Length > 1 && args[1].Length > 0 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "viewer-data.ini");
+            if (args.Length > 2) s_authenticationService = args[2];
             s_data = Load(dataFile);
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
@@ -130,7 +143,9 @@ namespace ViewerServer
                 case "getoncall":
                     return Login(query, "password", Arg(query, "password"));
                 case "getsessionbytoken":
-                    return Login(query, "token", Arg(query, "token"));
+                    if (s_authenticationService == null) return Login(query, "token", Arg(query, "token"));
+                    string user = Authenticate(Arg(query, "token"));
+                    return user != null && user.Equals(Arg(query, "login"), StringComparison.OrdinalIgnoreCase) ? NewSession() : Answer.Error(USER_NOT_FOUND, "User not found");
                 case "getoncallbysession":
                     string exid;
                     return s_sessions.TryGetValue(Arg(query, "session"), out exid) ? Session(Arg(query, "session"), exid) : Answer.Error(SESSION_NOT_FOUND, "Session not found");
@@ -154,12 +169,37 @@ namespace ViewerServer
             return query.TryGetValue(name, out value) ? value : "";
         }
 
+        /// <summary>The user name the authentication service gives for the token, or null.</summary>
+        static string Authenticate(string token)
+        {
+            var factory = new ChannelFactory<IPreLoginService>(new BasicHttpBinding(), new EndpointAddress(s_authenticationService));
+            try
+            {
+                return factory.CreateChannel().AuthenticateWithToken(token);
+            }
+            catch (CommunicationException ex)
+            {
+                Console.Error.WriteLine("Authentication service: " + ex.Message);
+                return null;
+            }
+            finally
+            {
+                factory.Abort();
+            }
+        }
+
         static Answer Login(Dictionary<string, string> query, string secretName, string secret)
         {
             Dictionary<string, string> user;
+            string institution = Arg(query, "institution");
             if (!s_data.TryGetValue("USER " + Arg(query, "login"), out user) || secret.Length == 0 ||
-                Field(user, secretName) != secret || Field(user, "institution") != Arg(query, "institution"))
+                Field(user, secretName) != secret || (institution.Length > 0 && Field(user, "institution") != institution))
                 return Answer.Error(USER_NOT_FOUND, "User not found");
+            return NewSession();
+        }
+
+        static Answer NewSession()
+        {
             string id = "S" + (++s_lastSession) + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             s_sessions[id] = "X" + s_lastSession;
             return Session(id, s_sessions[id]);

@@ -1,0 +1,33 @@
+#!/usr/bin/env bash
+# Starts the simulator the way a user does, after a build (bash test.sh or dotnet build ObdaNia.sln):
+# lays out under run/ the installed viewer that the code reads (version.ini under
+# LocalApplicationData, the versioned viewer folder under ProgramFiles(x86)), starts the stand-ins
+# (the LineShaft hub; the viewer server, which checks login tokens with the program's
+# authentication mock service) and then ObdaNia.exe under xvfb. The server to type in the login
+# window is 127.0.0.1:<port>.
+#   usage: bash start.sh [viewer-server port, default 8580]
+set -euo pipefail
+cd "$(dirname "$0")"
+port=${1:-8580}
+version=3.1
+run=$PWD/run
+user=$run/local/Selvatia.3/Miv
+viewer=$run/pf/Selvatia.3/Miv/$version
+mkdir -p "$user" "$viewer"
+# Some readers spell the folder MIV; the file system here minds the case.
+ln -sfn Miv "$run/local/Selvatia.3/MIV"
+ln -sfn Miv "$run/pf/Selvatia.3/MIV"
+printf '[SERVER 127.0.0.1:%s]\nMIV=%s\n' "$port" "$version" > "$user/version.ini"
+cp bin/LineShaftWrapper.dll bin/LineShaftCCWUVIntImpl.dll stubs/Viewer/ExamsOut.dic "$viewer/"
+# The viewer program is not rebuilt: an empty file stands where its setup puts it.
+touch "$viewer/Miv2Lib.exe"
+
+# The wrappers attach only to a process named LineShaft.
+cp "$(readlink -f "$(command -v mono)")" bin/LineShaft
+bin/LineShaft bin/LineShaft.exe & hub=$!
+auth=$(sed -n 's/.*"AuthenticationMockServicePort" value="\([0-9]*\)".*/\1/p' bin/ObdaNia.exe.config)
+mono bin/ViewerServer.exe "$port" "" "http://127.0.0.1:$auth/PreLoginService.svc" & server=$!
+trap 'kill $hub $server' EXIT
+sleep 1
+
+env MONO_IOMAP=all XDG_DATA_HOME="$run/local" "ProgramFiles(x86)=$run/pf" xvfb-run -a mono bin/ObdaNia.exe
