@@ -123,6 +123,74 @@ namespace ObdaNia.Tests
             Assert.Contains("/SearchByPatientID=MRN7", (object[])ViewerRequest("ADD_COMMAND_LINE").GetDataElement("ADD_COMMAND_LINE").Items);
         }
 
+        [Fact]
+        public void DeployDownloadsTheViewerSetupAndStartsIt()
+        {
+            using (var server = new ViewerServerProcess("", ViewerServerProcess.TrustedCertificate()))
+            {
+                // The setup downloaded is a Windows program, which cannot be started here.
+                JALRITOException refused = Assert.ThrowsAny<JALRITOException>(() => ClientServices.Deploy(server.Server));
+                Assert.Equal(ErrorType.ET_EXCEPTION_CAUGHT, refused.Type);
+                Assert.Contains("MivSetup.exe", refused.Message);
+            }
+        }
+
+        [Fact]
+        public void ControlWindowDrivesTheClientApi()
+        {
+            IClientAPI api = ClientServices.CreateClientAPI(m_server.Server);
+            var form = new ControlForm(api, api.Login("alice", "secret", "MAIN"), m_server.Server);
+            form.Show();
+            ListBox events = Find<ListBox>(form, "events_listBox");
+            Func<string, string> logged = start =>
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    Application.DoEvents();
+                    string line = events.Items.Cast<string>().FirstOrDefault(l => l.StartsWith(start));
+                    if (line != null) return line;
+                    System.Threading.Thread.Sleep(50);
+                }
+                return "nothing logged for " + start;
+            };
+
+            // The launch parameters: Add through the context menu and the parameter dialog.
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (ParamForm dialog in Application.OpenForms.OfType<ParamForm>().ToList())
+                    {
+                        Find<ComboBox>(dialog, "ParameterName_ComboBox").Text = "LANGUAGE_ID";
+                        Find<TextBox>(dialog, "paramValue_textBox").Text = "12";
+                        Find<Button>(dialog, "paramOK_button").PerformClick();
+                    }
+                };
+                timer.Start();
+                Find<ListBox>(form, "params_listBox").ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == ConstList.ContextMenu_AddItem).PerformClick();
+            }
+            Assert.Equal(new[] { "LANGUAGE_ID=12" }, Find<ListBox>(form, "params_listBox").Items.Cast<string>());
+
+            Find<TextBox>(form, "studyId_textBox").Text = Study;
+            Find<Button>(form, "open_button").PerformClick();
+            Assert.StartsWith("Opened " + Study, logged("Opened"));
+            Assert.Contains("/language=12", (object[])ViewerRequest("EXAM_IDENT").GetDataElement("ADD_COMMAND_LINE").Items);
+            Assert.Contains("uid=" + Study, logged("Patient/study changed"));
+            Publish("EXPORTMEASUREMENTTOCVIS", "MEASUREMENT_FILE_PATH", "/tmp/m.xml");
+            Assert.Equal("Export measurement: /tmp/m.xml", logged("Export measurement"));
+
+            Find<Button>(form, "storages_button").PerformClick();
+            Assert.Equal("  ARCHIVE1@127.0.0.1:11112", logged("  ARCHIVE1"));
+            Find<TextBox>(form, "searchKey_textBox").Text = "MRN7";
+            Find<ComboBox>(form, "searchType_comboBox").SelectedItem = ESearchOnPACS.SearchByPatientID;
+            Find<Button>(form, "search_button").PerformClick();
+            Assert.Equal("Searched SearchByPatientID MRN7", logged("Searched"));
+            Find<Button>(form, "close_button").PerformClick();
+            Assert.StartsWith("Closed viewer", logged("Closed"));
+            Find<Button>(form, "logout_button").PerformClick();
+            Assert.True(form.IsDisposed);
+        }
+
         static T Find<T>(Control form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true)[0];
@@ -208,6 +276,8 @@ namespace ObdaNia.Tests
             object session = api.Login("alice", "secret", "MAIN");
             Assert.Equal(ErrorType.ET_VIEWER_INSTANCE_NULL, Refused(() => api.CloseStudyContext("99")));
             Assert.Equal(ErrorType.ET_SESSIONNOTVALID, Refused(() => api.GetDicomStorageCredentials(new object())));
+
+            Assert.Equal(ErrorType.ET_DEPLOYMENT_FAILED, Assert.ThrowsAny<JALRITOException>(() => ClientServices.Deploy("127.0.0.1:" + StandIn.FreePort())).Type);
 
             m_hub.Kill();
             Assert.Equal(ErrorType.ET_VIEWER_COMMUNICATION_ERROR, Refused(() => ClientServices.CreateClientAPI(m_server.Server).Login("alice", "secret", "MAIN")));

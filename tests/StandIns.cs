@@ -61,7 +61,33 @@ namespace ObdaNia.Tests
     {
         public string Server { get { return "127.0.0.1:" + Port; } }
 
-        public ViewerServerProcess(string authenticationService = "") : base("mono", "\"" + Path.Combine(Bin, "ViewerServer.exe") + "\" {port} \"\" " + authenticationService) { }
+        public ViewerServerProcess(string authenticationService = "", string certificate = "")
+            : base("mono", "\"" + Path.Combine(Bin, "ViewerServer.exe") + "\" {port} \"\" \"" + authenticationService + "\" " + certificate) { }
+
+        /// <summary>
+        /// A certificate for 127.0.0.1, made with openssl and trusted by this user's mono; returns
+        /// the PKCS#12 file the server takes.
+        /// </summary>
+        public static string TrustedCertificate()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tls-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1 -keyout " + dir + "/key.pem -out " + dir + "/cert.pem");
+            // Mono's TLS reads PKCS#12 in its older encryption only.
+            Run("openssl", "pkcs12 -export -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 -inkey " + dir + "/key.pem -in " + dir + "/cert.pem -out " + dir + "/server.pfx");
+            Run("cert-sync", "--quiet --user " + dir + "/cert.pem");
+            return dir + "/server.pfx";
+        }
+
+        static void Run(string file, string arguments)
+        {
+            using (var run = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                run.StandardError.ReadToEnd();
+                run.WaitForExit();
+                if (run.ExitCode != 0) throw new InvalidOperationException(file + " " + arguments + " failed");
+            }
+        }
     }
 
     /// <summary>The echo workstation stand-in (bin/EchoLoader.exe) under the process name EchoLoader.</summary>

@@ -4,14 +4,18 @@
 // users and studies of a data file (viewer-data.ini beside it, or the file named after the port).
 // Errors go in the response headers error_code and error_message, the first headers of the answer.
 // A token login is checked with the simulator's authentication mock service (AuthenticateWithToken)
-// when its address is given, otherwise with the user's token in the data file.
-//   usage: ViewerServer.exe <port> [data file] [authentication service address]
+// when its address is given, otherwise with the user's token in the data file. Given a certificate
+// (a PKCS#12 file without password), it also answers HTTPS on the same port, which the viewer
+// deployment uses for the files of the downloads folder beside it (/downloads/...).
+//   usage: ViewerServer.exe <port> [data file] [authentication service address] [certificate]
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
@@ -30,6 +34,7 @@ namespace ViewerServer
     {
         public readonly List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
         public string Body = "";
+        public string Status = "200 OK";
 
         public static Answer Error(int code, string message)
         {
@@ -47,6 +52,7 @@ namespace ViewerServer
         /// <summary>The sections of the data file, by their header, e.g. "USER alice" or "STUDY 1001".</summary>
         static Dictionary<string, Dictionary<string, string>> s_data;
         static string s_authenticationService;
+        static X509Certificate2 s_certificate;
         static readonly Dictionary<string, string> s_sessions = new Dictionary<string, string>();
         static int s_lastSession;
 
@@ -54,7 +60,8 @@ namespace ViewerServer
         {
             int port = int.Parse(args[0]);
             string dataFile = args.Length > 1 && args[1].Length > 0 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "viewer-data.ini");
-            if (args.Length > 2) s_authenticationService = args[2];
+            if (args.Length > 2 && args[2].Length > 0) s_authenticationService = args[2];
+            if (args.Length > 3) s_certificate = new X509Certificate2(args[3], "");
             s_data = Load(dataFile);
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
@@ -92,7 +99,15 @@ namespace ViewerServer
         {
             using (client)
             {
-                NetworkStream stream = client.GetStream();
+                Stream stream = client.GetStream();
+                byte[] first = new byte[1];
+                // A TLS connection starts with a handshake record (0x16).
+                if (s_certificate != null && client.Client.Receive(first, 1, SocketFlags.Peek) == 1 && first[0] == 0x16)
+                {
+                    var tls = new SslStream(stream);
+                    tls.AuthenticateAsServer(s_certificate);
+                    stream = tls;
+                }
                 var reader = new StreamReader(stream, Encoding.ASCII);
                 string[] requestLine = (reader.ReadLine() ?? "").Split(' ');
                 if (requestLine.Length < 2) return;
@@ -107,7 +122,7 @@ namespace ViewerServer
 
                 Answer answer;
                 lock (s_data) answer = Handle(requestLine[1]);
-                var response = new StringBuilder("HTTP/1.1 200 OK\r\n");
+                var response = new StringBuilder("HTTP/1.1 " + answer.Status + "\r\n");
                 foreach (var h in answer.Headers) response.Append(h.Key + ": " + h.Value + "\r\n");
                 response.Append("Content-Type: text/plain\r\nContent-Length: " + Encoding.UTF8.GetByteCount(answer.Body) + "\r\nConnection: close\r\n\r\n" + answer.Body);
                 Write(stream, response.ToString());
@@ -133,6 +148,11 @@ namespace ViewerServer
                     int eq = pair.IndexOf('=');
                     if (eq > 0) query[pair.Substring(0, eq)] = Uri.UnescapeDataString(pair.Substring(eq + 1)).Trim();
                 }
+            }
+            if (path.StartsWith("/downloads/"))
+            {
+                string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Uri.UnescapeDataString(path.Substring(1)));
+                return File.Exists(file) && !path.Contains("..") ? new Answer { Body = File.ReadAllText(file) } : new Answer { Status = "404 Not Found" };
             }
             string[] pathParts = path.TrimStart('/').Split(';');
             string servlet = pathParts[0];

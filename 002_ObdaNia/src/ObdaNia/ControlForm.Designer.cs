@@ -116,11 +116,10 @@ namespace ObdaNia
             // 
             // params_contextMenu
             // 
-            this.params_contextMenu.Items.Add(ConstList.ContextMenu_AddItem);
-            this.params_contextMenu.Items.Add(ConstList.ContextMenu_EditItem);
-            this.params_contextMenu.Items.Add(ConstList.ContextMenu_DeleteItem);
+            this.params_contextMenu.Items.Add(ConstList.ContextMenu_AddItem, null, new System.EventHandler(this.add_menuItem_Click));
+            this.params_contextMenu.Items.Add(ConstList.ContextMenu_EditItem, null, new System.EventHandler(this.edit_menuItem_Click));
+            this.params_contextMenu.Items.Add(ConstList.ContextMenu_DeleteItem, null, new System.EventHandler(this.delete_menuItem_Click));
             this.params_contextMenu.Name = "params_contextMenu";
-            this.params_contextMenu.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.params_contextMenu_ItemClicked);
             // 
             // params_listBox
             // 

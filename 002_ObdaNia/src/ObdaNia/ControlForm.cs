@@ -139,25 +139,24 @@ namespace ObdaNia
             Close();
         }
 
-        private void params_contextMenu_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
+        private void add_menuItem_Click(object sender, EventArgs e)
+        {
+            EditParameter(-1, "", "");
+        }
+
+        private void edit_menuItem_Click(object sender, EventArgs e)
         {
             string selected = params_listBox.SelectedItem as string;
-            switch (e.ClickedItem.Text)
+            if (selected != null)
             {
-                case ConstList.ContextMenu_AddItem:
-                    EditParameter(-1, "", "");
-                    break;
-                case ConstList.ContextMenu_EditItem:
-                    if (selected != null)
-                    {
-                        string[] param = selected.Split(new char[] { '=' }, 2);
-                        EditParameter(params_listBox.SelectedIndex, param[0], param[1]);
-                    }
-                    break;
-                case ConstList.ContextMenu_DeleteItem:
-                    if (selected != null) params_listBox.Items.Remove(selected);
-                    break;
+                string[] param = selected.Split(new char[] { '=' }, 2);
+                EditParameter(params_listBox.SelectedIndex, param[0], param[1]);
             }
+        }
+
+        private void delete_menuItem_Click(object sender, EventArgs e)
+        {
+            if (params_listBox.SelectedItem != null) params_listBox.Items.Remove(params_listBox.SelectedItem);
         }
 
         /// <summary>
