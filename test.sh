@@ -3,9 +3,9 @@
 # under mono with the xunit console runner.
 set -euo pipefail
 cd "$(dirname "$0")"
-if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v openssl >/dev/null; then
+if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v xauth >/dev/null || ! command -v openssl >/dev/null; then
   apt-get update
-  DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete xvfb openssl
+  DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete xvfb xauth openssl
 fi
 dotnet restore ObdaNia.sln
 dotnet build ObdaNia.sln --no-restore
