@@ -13,4 +13,5 @@ packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages:
 export MONO_IOMAP=all
 # The tests' settings and trusted certificates stay in a folder of their own.
 export XDG_CONFIG_HOME=$PWD/bin/test-config
+rm -rf "$XDG_CONFIG_HOME"
 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/ObdaNia.Tests.dll -noshadow "$@"

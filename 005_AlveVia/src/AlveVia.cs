@@ -208,16 +208,23 @@ namespace AlveVia
             List<DicomStorageCredentials> credentials = new List<DicomStorageCredentials>();
             Dictionary<string, string> config;
             string count;
-            if (sections.TryGetValue(Constants.STORAGE_SERVER_CONFIG_SECTION, out config) && config.TryGetValue(Constants.STORAGE_NUMBER, out count))
+            try
             {
-                for (int i = 1; i <= int.Parse(count); i++)
+                if (sections.TryGetValue(Constants.STORAGE_SERVER_CONFIG_SECTION, out config) && config.TryGetValue(Constants.STORAGE_NUMBER, out count))
                 {
-                    Dictionary<string, string> source;
-                    if (sections.TryGetValue(Constants.DATA_SOURCE_SECTION + i + Constants.END_SECTION_KEY, out source))
+                    for (int i = 1; i <= int.Parse(count); i++)
                     {
-                        credentials.Add(new DicomStorageCredentials(source[Constants.HOST_NAME], int.Parse(source[Constants.DICOM_PORT]), source[Constants.CALLED_AE_TITLE]));
+                        Dictionary<string, string> source;
+                        if (sections.TryGetValue(Constants.DATA_SOURCE_SECTION + i + Constants.END_SECTION_KEY, out source))
+                        {
+                            credentials.Add(new DicomStorageCredentials(source[Constants.HOST_NAME], int.Parse(source[Constants.DICOM_PORT]), source[Constants.CALLED_AE_TITLE]));
+                        }
                     }
                 }
+            }
+            catch (Exception ex) when (ex is FormatException || ex is KeyNotFoundException)
+            {
+                throw new AlveViaException(ErrorType.ET_ERROR_IN_PARAMETERS, examsOut + ": " + ex.Message, ex);
             }
             return credentials.ToArray();
         }
@@ -241,6 +248,10 @@ namespace AlveVia
             catch (WebException e)
             {
                 throw new AlveViaException(ErrorType.ET_NOSERVERAVAILABLE, "Web Exception", e);
+            }
+            catch (UriFormatException e)
+            {
+                throw new AlveViaException(ErrorType.ET_ERROR_IN_PARAMETERS, "Invalid server " + m_server, e);
             }
             string code = res.Headers["error_code"];
             string message = res.Headers["error_message"];

@@ -97,6 +97,19 @@ namespace ViewerServer
 
         static void Serve(TcpClient client)
         {
+            try
+            {
+                Respond(client);
+            }
+            catch (Exception ex)
+            {
+                // A client that leaves, or refuses the certificate, ends only its own connection.
+                Console.Error.WriteLine("Connection: " + ex.Message);
+            }
+        }
+
+        static void Respond(TcpClient client)
+        {
             using (client)
             {
                 Stream stream = client.GetStream();
