@@ -37,13 +37,19 @@ namespace ObdaNia.Tests
         /// <summary>Skips the answers before the expected one, and fails if it does not come.</summary>
         void Expect(string answer)
         {
+            Expect(next => next == answer, answer);
+        }
+
+        string Expect(Func<string, bool> expected, string description)
+        {
             string next;
             string seen = "";
             do
             {
-                Assert.True(m_answers.TryTake(out next, 10000), "no answer " + answer + " after: " + seen);
+                Assert.True(m_answers.TryTake(out next, 10000), "no answer " + description + " after: " + seen);
                 seen += next + " | ";
-            } while (next != answer);
+            } while (!expected(next));
+            return next;
         }
 
         [Fact]
@@ -120,11 +126,7 @@ namespace ObdaNia.Tests
             m_workstation.Dispose();
             m_workstation = null;
             wrapper.ProcessMessage("Version");
-            string failure;
-            do
-            {
-                Assert.True(m_answers.TryTake(out failure, 10000));
-            } while (!failure.StartsWith("LS failed"));
+            Expect(answer => answer.StartsWith("LS failed"), "LS failed ...");
             Assert.DoesNotContain(m_answers.ToArray(), a => a.StartsWith("SWVersion"));
         }
     }

@@ -19,8 +19,8 @@ namespace ObdaNia.Tests
             Directory.CreateDirectory(UserMiv);
             Directory.CreateDirectory(ProgramMiv);
             // Some readers spell the folder MIV; the file system here minds the case.
-            CreateSymbolicLink("Miv", Path.Combine(Root, "local", "Selvatia.3", "MIV"));
-            CreateSymbolicLink("Miv", Path.Combine(Root, "pf", "Selvatia.3", "MIV"));
+            StandIn.Run("ln", "-s Miv \"" + Path.Combine(Root, "local", "Selvatia.3", "MIV") + "\"");
+            StandIn.Run("ln", "-s Miv \"" + Path.Combine(Root, "pf", "Selvatia.3", "MIV") + "\"");
             File.WriteAllText(Path.Combine(UserMiv, "version.ini"), versionIni);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "local"));
             Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.Combine(Root, "pf"));
@@ -34,12 +34,6 @@ namespace ObdaNia.Tests
             string file = Path.Combine(dir, name);
             if (source != null) File.Copy(source, file, true); else File.WriteAllText(file, "");
             return file;
-        }
-
-        static void CreateSymbolicLink(string target, string link)
-        {
-            using (var ln = System.Diagnostics.Process.Start("ln", "-s " + target + " \"" + link + "\""))
-                ln.WaitForExit();
         }
 
         public void Dispose()

@@ -35,6 +35,17 @@ namespace ObdaNia.Tests
             return runtime;
         }
 
+        /// <summary>Runs a command of the machine and fails if it fails.</summary>
+        public static void Run(string file, string arguments)
+        {
+            using (var run = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                run.StandardError.ReadToEnd();
+                run.WaitForExit();
+                if (run.ExitCode != 0) throw new InvalidOperationException(file + " " + arguments + " failed");
+            }
+        }
+
         public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -77,16 +88,6 @@ namespace ObdaNia.Tests
             Run("openssl", "pkcs12 -export -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 -inkey " + dir + "/key.pem -in " + dir + "/cert.pem -out " + dir + "/server.pfx");
             Run("cert-sync", "--quiet --user " + dir + "/cert.pem");
             return dir + "/server.pfx";
-        }
-
-        static void Run(string file, string arguments)
-        {
-            using (var run = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardError = true }))
-            {
-                run.StandardError.ReadToEnd();
-                run.WaitForExit();
-                if (run.ExitCode != 0) throw new InvalidOperationException(file + " " + arguments + " failed");
-            }
         }
     }
 

@@ -221,7 +221,7 @@ namespace ObdaNia.Tests
 
         static void Chmod(string file)
         {
-            using (var chmod = System.Diagnostics.Process.Start("chmod", "+x \"" + file + "\"")) chmod.WaitForExit();
+            StandIn.Run("chmod", "+x \"" + file + "\"");
         }
     }
 }
