@@ -19,8 +19,10 @@ ln -sfn Miv "$run/local/Selvatia.3/MIV"
 ln -sfn Miv "$run/pf/Selvatia.3/MIV"
 printf '[SERVER 127.0.0.1:%s]\nMIV=%s\n' "$port" "$version" > "$user/version.ini"
 cp bin/LineShaftWrapper.dll bin/LineShaftCCWUVIntImpl.dll stubs/Viewer/ExamsOut.dic "$viewer/"
-# The viewer program is not rebuilt: an empty file stands where its setup puts it.
+# The viewer program is not rebuilt: an empty file stands where its setup puts it, under both
+# spellings its readers use.
 touch "$viewer/Miv2Lib.exe"
+ln -sfn Miv2Lib.exe "$viewer/MIV2Lib.exe"
 
 # The viewer deployment downloads over HTTPS: a certificate for the viewer server, trusted by the
 # program's mono (its settings and trust store are under run/config).
@@ -41,4 +43,5 @@ mono bin/ViewerServer.exe "$port" "" "http://127.0.0.1:$auth/PreLoginService.svc
 trap 'kill $hub $server' EXIT
 sleep 1
 
-env MONO_IOMAP=all XDG_DATA_HOME="$run/local" "ProgramFiles(x86)=$run/pf" xvfb-run -a mono bin/ObdaNia.exe
+# xvfb-run is a sh script, and sh drops ProgramFiles(x86) from the environment: env sets it after.
+xvfb-run -a env MONO_IOMAP=all XDG_DATA_HOME="$run/local" "ProgramFiles(x86)=$run/pf" mono bin/ObdaNia.exe

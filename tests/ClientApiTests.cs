@@ -128,10 +128,13 @@ namespace ObdaNia.Tests
         {
             using (var server = new ViewerServerProcess("", ViewerServerProcess.TrustedCertificate()))
             {
-                // The setup downloaded is a Windows program, which cannot be started here.
-                JALRITOException refused = Assert.ThrowsAny<JALRITOException>(() => ClientServices.Deploy(server.Server));
-                Assert.Equal(ErrorType.ET_EXCEPTION_CAUGHT, refused.Type);
-                Assert.Contains("MivSetup.exe", refused.Message);
+                File.WriteAllText(Path.Combine(m_layout.UserMiv, "version.ini"), "[SERVER " + server.Server + "]\nMIV=3.1\n");
+                // The viewer 3.1 is missing: the setup is downloaded and started (one that cannot start throws).
+                ClientServices.Deploy(server.Server);
+                // Installed and current, under both spellings of the viewer's name.
+                m_layout.Install("3.1", "Miv2Lib.exe");
+                StandIn.Run("ln", "-s Miv2Lib.exe \"" + Path.Combine(m_layout.ProgramMiv, "3.1", "MIV2Lib.exe") + "\"");
+                ClientServices.Deploy(server.Server);
             }
         }
 

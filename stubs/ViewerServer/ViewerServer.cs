@@ -34,6 +34,8 @@ namespace ViewerServer
     {
         public readonly List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
         public string Body = "";
+        /// <summary>A file's bytes, sent as they are instead of Body.</summary>
+        public byte[] Content;
         public string Status = "200 OK";
 
         public static Answer Error(int code, string message)
@@ -137,8 +139,10 @@ namespace ViewerServer
                 lock (s_data) answer = Handle(requestLine[1]);
                 var response = new StringBuilder("HTTP/1.1 " + answer.Status + "\r\n");
                 foreach (var h in answer.Headers) response.Append(h.Key + ": " + h.Value + "\r\n");
-                response.Append("Content-Type: text/plain\r\nContent-Length: " + Encoding.UTF8.GetByteCount(answer.Body) + "\r\nConnection: close\r\n\r\n" + answer.Body);
+                byte[] body = answer.Content ?? Encoding.UTF8.GetBytes(answer.Body);
+                response.Append("Content-Type: text/plain\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
                 Write(stream, response.ToString());
+                stream.Write(body, 0, body.Length);
             }
         }
 
@@ -165,7 +169,7 @@ namespace ViewerServer
             if (path.StartsWith("/downloads/"))
             {
                 string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Uri.UnescapeDataString(path.Substring(1)));
-                return File.Exists(file) && !path.Contains("..") ? new Answer { Body = File.ReadAllText(file) } : new Answer { Status = "404 Not Found" };
+                return File.Exists(file) && !path.Contains("..") ? new Answer { Content = File.ReadAllBytes(file) } : new Answer { Status = "404 Not Found" };
             }
             string[] pathParts = path.TrimStart('/').Split(';');
             string servlet = pathParts[0];
