@@ -117,11 +117,12 @@ namespace ReportingWrapper
 
         protected virtual void HandleOnInvokeAPI(string xml)
         {
-            // The null check and the call read the field separately, so a handler removed on
-            // another thread between the two reads can leave nothing to call.
-            if (OnNotifyEvent != null)
+            // The field is read once, so a handler removed on another thread between the check and
+            // the call cannot leave nothing to call.
+            OnNotify handler = OnNotifyEvent;
+            if (handler != null)
             {
-                OnNotifyEvent(xml);
+                handler(xml);
             }
         }
     }
@@ -136,6 +137,7 @@ namespace ReportingWrapper
     public class ReportingWrapper : IReportingWrapperAPI
     {
         const string LS_UNAVAILABLE = "The RPC server is unavailable"; //if lineshaft is unavailable
+        const int RPC_S_SERVER_UNAVAILABLE = unchecked((int)0x800706BA); //the same, in any display language
         const string LS_REPORTING_TOPIC = "LS_REPORTING_TOPIC"; //topic name used to communicate with Lineshaft
         const string LS_REPORTING_TOPIC_RESPONSE = "LS_REPORTING_TOPIC_RESPONSE"; //topic response name 
         const string CTX_CTRL_MESSAGE = "CTX_CTRL_MESSAGE"; //message name used to communicate with Lineshaft
@@ -193,6 +195,12 @@ namespace ReportingWrapper
                 try
                 {
                     m_bDisposed = true;
+                    if (m_LSproc != null)
+                    {
+                        m_LSproc.Exited -= new System.EventHandler(LSproc_Exited);
+                        m_LSproc.Dispose();
+                        m_LSproc = null;
+                    }
                     // The sink is disposed before the interface is released, because unadvising
                     // needs the connection point while the COM object still exists.
                     if (m_eventSink != null)
@@ -273,9 +281,9 @@ namespace ReportingWrapper
         //Used to identify case of LS not running, if a wrapper method invokes LS method before it is running
         public void HandleComException(Exception ex)
         {
-            // An unreachable hub is recognised only by this text appearing in the exception
-            // message.
-            if (ex.Message.Contains(LS_UNAVAILABLE))
+            // An unreachable hub is recognised by its HRESULT, or by this text appearing in the
+            // exception message.
+            if (ex.HResult == RPC_S_SERVER_UNAVAILABLE || ex.Message.Contains(LS_UNAVAILABLE))
             {
                 throw new LineShaftNotRunningException(ex.ToString());
             }
@@ -383,6 +391,8 @@ namespace ReportingWrapper
                         {
                             // wait for at most 2 seconds
                             Trace.WriteLine("LaunchLineShaft: WaitForinputIdle timed out after 2000 ms");
+                            m_LSproc.Dispose();
+                            m_LSproc = null;
                             return false;
                         }
                     }

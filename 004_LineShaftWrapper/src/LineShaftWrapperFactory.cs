@@ -93,6 +93,8 @@ namespace LineShaftWrapper
 
             string appHomeDirectory = System.Environment.GetFolderPath(
                 System.Environment.SpecialFolder.LocalApplicationData);
+            // Nothing is kept from an earlier server's lookup.
+            m_APIDll = "";
 
             try
             {
@@ -172,9 +174,9 @@ namespace LineShaftWrapper
                                 if (cIndex <= 0)
                                     break;
 
-                                // Everything after the first '=' is returned untrimmed, so "MIV =
-                                // 3.1" yields " 3.1".
-                                version = line.Substring(cIndex + 1);
+                                // Everything after the first '=' is returned trimmed, so "MIV =
+                                // 3.1" yields "3.1".
+                                version = line.Substring(cIndex + 1).Trim();
                                 break;
                             }
                         }

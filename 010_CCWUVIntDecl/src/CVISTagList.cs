@@ -71,6 +71,7 @@ namespace CCWUVIntDecl
             }
             else
             {
+                m_length = 0;
                 m_isListValid = false;
             }
         }

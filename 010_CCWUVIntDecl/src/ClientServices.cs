@@ -18,6 +18,15 @@ namespace CCWUVIntDecl
         /// <returns>The constructed object</returns>
         public static IClientAPI CreateClientAPI(string server)
         {
+            return CreateClientAPI(server, true);
+        }
+
+        /// <summary>
+        /// A missing implementation library is deployed and looked for once more, with deployment
+        /// off, so a deployment that installs nothing ends in null.
+        /// </summary>
+        private static IClientAPI CreateClientAPI(string server, bool deployIfMissing)
+        {
             IClientAPI clientAPI = null;
             string iniFile = String.Empty;
             string section = String.Empty;
@@ -58,11 +67,11 @@ namespace CCWUVIntDecl
             }
             catch (Exception ex)
             {
-                if (ex.InnerException is FileNotFoundException)
+                if (deployIfMissing && (ex is FileNotFoundException || ex.InnerException is FileNotFoundException))
                 {
                     Deploy(server);
 
-                    clientAPI = CreateClientAPI(server);
+                    clientAPI = CreateClientAPI(server, false);
                 }
             }
 

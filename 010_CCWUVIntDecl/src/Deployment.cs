@@ -142,13 +142,18 @@ namespace CCWUVIntDecl
                             byte[] responses = null;
                             bool needMoreReading = false;
 
-                            if (m_httpWebClient.HttpBaseClass.GetResponseBody(webResp, ref responses, ref needMoreReading))
+                            try
                             {
-                                launchedSetup = LaunchExeFromMemory(responses);
+                                if (m_httpWebClient.HttpBaseClass.GetResponseBody(webResp, ref responses, ref needMoreReading))
+                                {
+                                    launchedSetup = LaunchExeFromMemory(responses);
+                                }
                             }
-
-                            webResp.Close();
-                            webResp = null;
+                            finally
+                            {
+                                webResp.Close();
+                                webResp = null;
+                            }
                         }
                         else
                         {

@@ -104,10 +104,7 @@ namespace CCWUVIntDecl
                     }
                     else 
                     {
-                        int errCode = 0;
-
-                        int.TryParse(refResponse.Headers.Get(0),
-                                     out errCode);
+                        int errCode = (int)refResponse.StatusCode;
 
                         m_errMessage = String.Format("HTTP_WebClientWrap Error(): ErrorCode = {0}.",
                                                     errCode);

@@ -92,7 +92,7 @@ namespace CCWUVIntDecl
             request.ContentType = "text/html";
 
             // Use  the specified proxy server
-            if (m_proxyServer.Length > 0)
+            if (!string.IsNullOrEmpty(m_proxyServer))
             {
                 request.Proxy = new WebProxy(m_proxyServer, m_proxyPort);
             }
@@ -170,20 +170,19 @@ namespace CCWUVIntDecl
 
             HttpWebRequest request = CreateWebRequest(ReUri, collHeader, RequestMethod, NwCred);
 
-            // This is an add-on method to generate request stream
-            BuildReqStream(ref request);
-
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            // This is an add-on method to generate request stream; a GET carries no body
+            if ("POST" == RequestMethod.ToUpper() && null != m_httpRequest)
+            {
+                BuildReqStream(ref request);
+            }
 
             Encoding encoding = System.Text.Encoding.GetEncoding(1252);
 
-            StreamReader readStream = new StreamReader(response.GetResponseStream(), encoding);
-
-            string htmlSource = readStream.ReadToEnd();
-            readStream.Close();
-            response.Close();
-
-            return htmlSource;
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            using (StreamReader readStream = new StreamReader(response.GetResponseStream(), encoding))
+            {
+                return readStream.ReadToEnd();
+            }
         }
 
         /// <summary>  
@@ -232,6 +231,17 @@ namespace CCWUVIntDecl
                 // Each iteration will represent each chunk that can be gathered from the network.
                 //
                 int readCount = (int)webresponse.ContentLength;
+                if (0 > readCount)
+                {
+                    // Unknown length, as in a chunked answer: the rest of the body is read to its end.
+                    MemoryStream body = new MemoryStream();
+                    m_openedDataStream.CopyTo(body);
+                    responseData = body.ToArray();
+                    needContinue = false;
+                    CloseOpenedDataStream();
+                    return true;
+                }
+
                 if (null == responseData)
                 {
                     responseData = new byte[readCount];
@@ -242,9 +252,13 @@ namespace CCWUVIntDecl
                     readCount = responseData.Length;
                 }
 
+                // Each call fills the buffer from its start; m_openedStreamOffset counts the bytes
+                // read from the stream so far.
                 int numBytesRead = 0;
-                while (0 < (numBytesRead = m_openedDataStream.Read(responseData, m_openedStreamOffset, readCount)))
+                int bufferOffset = 0;
+                while (0 < (numBytesRead = m_openedDataStream.Read(responseData, bufferOffset, readCount)))
                 {
+                    bufferOffset += numBytesRead;
                     m_openedStreamOffset += numBytesRead;
                     needContinue = (numBytesRead < readCount) ? false : true;
 

@@ -22,7 +22,7 @@ namespace CCWUVIntDecl
                                             string lpAppName,              // section name
                                             string lpKeyName,              // key name
                                             string lpDefault,              // default string
-                                            string lpReturnedString,   // destination buffer
+                                            System.Text.StringBuilder lpReturnedString,   // destination buffer
                                             UInt32  nSize,                 // size of destination buffer
                                             string lpFileName              // initialization file name
                                             );

@@ -242,7 +242,7 @@ namespace CCWUVIntDecl
 
         /// <summary>
         /// Returns the text after the first '=' on the first line in the section starting with
-        /// lineHeader, untrimmed; returns an empty string if it is not found.
+        /// lineHeader, trimmed; returns an empty string if it is not found.
         /// </summary>
         private static string GetVersionFromFile(string sectionName, string lineHeader, string versionFile)
         {
@@ -278,7 +278,7 @@ namespace CCWUVIntDecl
                                 {
                                     break;
                                 }
-                                sResult = s.Substring(i + 1);
+                                sResult = s.Substring(i + 1).Trim();
                                 break;
                             }
                         }

@@ -8,9 +8,11 @@ namespace ivapi
   public class Factory : IFactory
   {
     /// <summary>
-    /// Static, so concurrent factories overwrite each other's lookup results.
+    /// One per thread, so factories creating APIs concurrently keep their own lookup results.
     /// </summary>
+    [ThreadStatic]
     protected static string m_ViewerExecutable;
+    [ThreadStatic]
     protected static string m_APIDll;
 
     public ISelvatiaViewerAPI CreateSelvatiaViewerAPI(string server, string path)
@@ -156,9 +158,8 @@ namespace ivapi
 		  break;
 		}
 
-		// The value keeps everything after '=', spaces included, so "VERSION = 3" yields " 3" and
-		// the folder path gets a leading space.
-		ret = inLine.Substring(v + 1);
+		// The value is everything after '=', trimmed, so "VERSION = 3" yields "3".
+		ret = inLine.Substring(v + 1).Trim();
 		break;
 	      }
 	    }
