@@ -25,6 +25,12 @@ namespace ObdaNia.Tests
             Assert.Equal("alice", inner.GetDataElementString("LOGIN"));
             Assert.Equal("inst", inner.GetDataElementString("INSTITUTION"));
             Assert.Equal(42L, inner.GetDataElementLong("MESSAGE_ID"));
+
+            // A prefetch with the default study parameters, which leave cdp and asDone unset.
+            xml = m_adapter.CreatePrefetchRequest(new DotMedAdapter.OpenStudyParams(), null, 0, new[] { "srv:81" }, new[] { "alice" }, new[] { "pw" }, new[] { "inst" }, 43);
+            inner = m_adapter.GetSourcePublishRequest(m_adapter.DeserializePublishRequest(xml));
+            Assert.Equal("9", inner.GetDataElementString("LANGUAGE"));
+            Assert.Null(inner.GetDataElement("ASDONE"));
         }
 
         [Fact]
@@ -59,7 +65,7 @@ namespace ObdaNia.Tests
 
             // A notification without a PAYLOAD has no source request.
             PublishRequest noPayload = m_adapter.DeserializePublishRequest(m_adapter.CreatePublishXml("T", "S", "KEY", "v"));
-            Assert.Equal(ErrorType.ET_SERIALIZEFAILED, Assert.Throws<DotMedAdapterException>(() => m_adapter.GetSourcePublishRequest(noPayload)).Type);
+            Assert.Equal(ErrorType.ET_SOURCEREQNOTFOUND, Assert.Throws<DotMedAdapterException>(() => m_adapter.GetSourcePublishRequest(noPayload)).Type);
         }
     }
 }

@@ -50,6 +50,11 @@ public class LineShaftWrapper : ILineShaftWrapperAPI
       try {
 	// Set first so the Exited handler does not kill viewers during a deliberate shutdown.
 	m_bDisposed = true;
+	if (m_LSproc != null) {
+	  m_LSproc.Exited -= new EventHandler(LSproc_Exited);
+	  m_LSproc.Dispose();
+	  m_LSproc = null;
+	}
 	if (m_eventSink != null) {
 	  // The sink is unadvised before the interface objects are released, because it still uses the
 	  // connection point.
@@ -103,20 +108,21 @@ public class LineShaftWrapper : ILineShaftWrapperAPI
   public void KillAllViewers()
   {
     Process[] pollGammaPlayes = Process.GetProcessesByName (System.IO.Path.GetFileNameWithoutExtension(Constants.VIEWER_EXE));
+    // A viewer that has exited since it was listed, or that this user may not end, is left alone.
     foreach (Process gProc in pollGammaPlayes) {
-      gProc.Kill ();
+      try { gProc.Kill (); } catch (InvalidOperationException) { } catch (System.ComponentModel.Win32Exception) { }
     }
     pollGammaPlayes = Process.GetProcessesByName (System.IO.Path.GetFileNameWithoutExtension(Constants.VIEWER_DEB_EXE));
     foreach (Process gProc in pollGammaPlayes) {
-      gProc.Kill ();
+      try { gProc.Kill (); } catch (InvalidOperationException) { } catch (System.ComponentModel.Win32Exception) { }
     }
   }
 
   public void HandleComException(Exception ex)
   {    
-    // Matching the RPC failure text identifies a dead server; viewers are closed because they
-    // cannot work without it.
-    if (ex.Message.Contains(Constants.LS_UNAVAILABLE)) {
+    // The RPC failure's HRESULT, or its text, identifies a dead server; viewers are closed because
+    // they cannot work without it.
+    if (ex.HResult == Constants.RPC_S_SERVER_UNAVAILABLE || ex.Message.Contains(Constants.LS_UNAVAILABLE)) {
       KillAllViewers();
       throw new LineShaftNotRunningException(ex.ToString());
     }
@@ -188,10 +194,10 @@ public class LineShaftWrapper : ILineShaftWrapperAPI
             if (line.Trim().StartsWith("MIV"))
             {
               int pos = line.IndexOf('=');
-              // Everything after the first '=' becomes a subfolder of the viewer install folder.
+              // Everything after the first '=', trimmed, becomes a subfolder of the viewer install folder.
               if (pos > 0)
 	      {
-                path = line.Substring(pos + 1);
+                path = line.Substring(pos + 1).Trim();
 	      }
 	      break;
             }
@@ -304,6 +310,8 @@ public class LineShaftWrapper : ILineShaftWrapperAPI
           if(!m_LSproc.WaitForInputIdle(2000))
           {
             System.Diagnostics.Trace.WriteLine("LaunchLineShaft: WaitForinputIdle timed out after 2000 ms");
+            m_LSproc.Dispose();
+            m_LSproc = null;
             return false;
           }
         }

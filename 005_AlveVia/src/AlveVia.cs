@@ -51,7 +51,7 @@ namespace AlveVia
 
         public object Login(string userName, string password, string intitution)
         {
-            SessionID session = Authenticate("/getoncall?login=" + userName + "&password=" + password + "&institution=" + intitution + "&time=0");
+            SessionID session = Authenticate("/getoncall?login=" + Uri.EscapeDataString(userName) + "&password=" + Uri.EscapeDataString(password) + "&institution=" + Uri.EscapeDataString(intitution) + "&time=0");
             m_userName = userName;
             m_password = password;
             m_institution = intitution;
@@ -62,7 +62,7 @@ namespace AlveVia
 
         public object LoginWithToken(string token, string userName)
         {
-            SessionID session = Authenticate("/getsessionbytoken?login=" + userName + "&token=" + token + "&configName=&institution=&time=0");
+            SessionID session = Authenticate("/getsessionbytoken?login=" + Uri.EscapeDataString(userName) + "&token=" + Uri.EscapeDataString(token) + "&configName=&institution=&time=0");
             m_userName = userName;
             m_password = string.Empty;
             m_institution = string.Empty;

@@ -13,12 +13,15 @@ namespace AlveVia
     {
         #region IFactory Members
         /// <summary>
-        /// Shared by every Factory instance; each CreateClientAPI call overwrites these three, so
-        /// concurrent calls can mix one call's results into another's.
+        /// One per thread, shared by every Factory instance on it; each CreateClientAPI call
+        /// overwrites these three before it reads them.
         /// </summary>
-        protected static string m_ViewerExecutable = string.Empty;
-        protected static string m_APIDll = string.Empty;
-        protected static string m_LSExecutable = string.Empty;
+        [ThreadStatic]
+        protected static string m_ViewerExecutable;
+        [ThreadStatic]
+        protected static string m_APIDll;
+        [ThreadStatic]
+        protected static string m_LSExecutable;
 
         /// <summary>
         /// use jalritoApi to create correct api instance
@@ -33,11 +36,10 @@ namespace AlveVia
             // so we just have a folder pointing to the API/ViewerAPI directory
             if (!path.Equals("LineShaftCCWUVIntImpl.dll"))
             {
-                // strip it
-                int pos = path.IndexOf("LineShaftCCWUVIntImpl.dll");
-                // If the path neither equals nor contains the assembly name, IndexOf gives -1 and
-                // Substring throws, because this runs before the try block.
-                path = path.Substring(0, pos);       
+                // strip it; a path that does not name the assembly (in any case) is not a folder
+                // of it, and we work without
+                int pos = path.IndexOf("LineShaftCCWUVIntImpl.dll", StringComparison.OrdinalIgnoreCase);
+                path = pos < 0 ? string.Empty : path.Substring(0, pos);
             }
             else
             {
@@ -183,8 +185,8 @@ namespace AlveVia
 
         /// <summary>
         /// Returns the text after the first '=' on the first line in the section that starts with
-        /// lineHeader, e.g. "MIV=3.2" gives "3.2"; returns empty if the file, section or line is
-        /// missing. The value is not trimmed.
+        /// lineHeader, e.g. "MIV = 3.2" gives "3.2"; returns empty if the file, section or line is
+        /// missing. The value is trimmed.
         /// </summary>
         private static string GetVersionFromFile(
             string sectionName, string lineHeader, string versionFile)
@@ -225,7 +227,7 @@ namespace AlveVia
                                 // result.
                                 if (eqpos <= 0) break;
 
-                                version = line.Substring(eqpos + 1);
+                                version = line.Substring(eqpos + 1).Trim();
                                 break;
                             }
                         }

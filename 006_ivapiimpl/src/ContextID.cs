@@ -116,7 +116,8 @@ namespace ivapiimpl
                 ivapi.SaveActionList acList = new SaveActionList();
                 acList.EnableAction(ESaveActionID.ID_CLOSE_OPTION_CLOSE_STUDY_AND_EXIT, true);
                 flags = acList.ToFlags();
-                OnClose(this, (nint)flags);
+                if (OnClose != null)
+                    OnClose(this, (nint)flags);
             }
         }
 
@@ -244,11 +245,13 @@ namespace ivapiimpl
                         break;
 
                     case (int)ESelvatiaViewerAPI.ID_IVAPI_MSG_RECEIVED_MAPPED_FILE:
-                        OnReceivedMappedFile(this, LParam );
+                        if (OnReceivedMappedFile != null)
+                            OnReceivedMappedFile(this, LParam );
                         break;
 
                     case (int)ESelvatiaViewerAPI.ID_IVAPI_MSG_RECEIVED_REPORT_FILE:
-                        OnReceivedReportFile(this, LParam);
+                        if (OnReceivedReportFile != null)
+                            OnReceivedReportFile(this, LParam);
                         break;
 
                     case (int)ESelvatiaViewerAPI.ID_IVAPI_MSG_NOTIFY_ERROR:
@@ -328,11 +331,13 @@ namespace ivapiimpl
                         break;
 
                     case (int)ESelvatiaViewerAPI.ID_IVAPI_MSG_RECEIVED_MAPPED_FILE:
-                        OnReceivedMappedFile(this,m.LParam);
+                        if (OnReceivedMappedFile != null)
+                            OnReceivedMappedFile(this,m.LParam);
                         break;
 
                     case (int)ESelvatiaViewerAPI.ID_IVAPI_MSG_RECEIVED_REPORT_FILE:
-                        OnReceivedReportFile(this,m.LParam);
+                        if (OnReceivedReportFile != null)
+                            OnReceivedReportFile(this,m.LParam);
                         break;
 
                     default:

@@ -156,7 +156,7 @@ namespace ivapiimpl
 			
 			// construct http GET request	
 			String method = "GET";
-			String url = "http://"+ m_Server +"/getoncall?login=" + Name + "&password=" + Password + "&institution=" + Institution +"&time=0";
+			String url = "http://"+ m_Server +"/getoncall?login=" + Uri.EscapeDataString(Name) + "&password=" + Uri.EscapeDataString(Password) + "&institution=" + Uri.EscapeDataString(Institution) +"&time=0";
 			m_UserName = Name;
 
 			NameValueCollection headers = new NameValueCollection();
@@ -194,13 +194,13 @@ namespace ivapiimpl
 			SessionID sess = new SessionID();
 			sess.ID   = res.Headers["sessionId"] as String;
 			sess.ExID = res.Headers["exid"] as String;
+			res.Close();
+			http_req = null;
 			if (sess.ID == null)
 				throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "# null session ID");
 			if (sess.ExID == null)
 				throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "# null session ExID");
-			
-			res.Close();
-			http_req = null;
+
             /* IVAPIPerformaceEnhancment Changes Start */
             UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_USERNAME_PASSWORD_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
@@ -218,14 +218,14 @@ namespace ivapiimpl
 			if (m_bLoginBySessionToken)
 			{
 				// construct http GET request	
-				url = "http://"+ m_Server  + "/getoncallbysession?session=" + sTokenID + "&time=0";
+				url = "http://"+ m_Server  + "/getoncallbysession?session=" + Uri.EscapeDataString(sTokenID) + "&time=0";
 				Trace.WriteLine("Calling getoncallbysession servlet");
 
 			}
 			else
 			{
 				// construct http GET request	
-				url = "http://"+ m_Server +"/getsessionbytoken?login=" + sUserName + "&token=" + sTokenID + "&configName=" + sConfigName + "&institution=" + sInstitution + "&time=0";
+				url = "http://"+ m_Server +"/getsessionbytoken?login=" + Uri.EscapeDataString(sUserName) + "&token=" + Uri.EscapeDataString(sTokenID) + "&configName=" + Uri.EscapeDataString(sConfigName) + "&institution=" + Uri.EscapeDataString(sInstitution) + "&time=0";
 				m_UserName = sUserName;
 
 			}
@@ -270,13 +270,13 @@ namespace ivapiimpl
 			SessionID sess = new SessionID();
 			sess.ID = res.Headers["sessionId"] as String;
 			sess.ExID = res.Headers["exid"] as String;
+			res.Close();
+			http_req = null;
 			if (sess.ID == null)
 				throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "# null session ID");
 			if (sess.ExID == null)
 				throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "# null session ExID");
 
-			res.Close();
-			http_req = null;
             /* IVAPIPerformaceEnhancment Changes Start */
             UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_TOKEN_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
             /* IVAPIPerformaceEnhancment Changes End */
@@ -1035,11 +1035,11 @@ namespace ivapiimpl
 			{
 				StudyInfo info = new StudyInfo();
 				list.Add(info);
-				// remove line
-				pos = sFile.IndexOf("]\r\n");
+				// remove lines up to and with the study's header, past the closing tag of the one before
+				pos = sFile.IndexOf("]\r\n", sFile.IndexOf("[STUDY"));
 				sFile = sFile.Remove(0, pos + 3);
-				// read all parameters
-				while ((sFile.Length!=0) && (sFile.Substring(0,6)!="[STUDY"))
+				// read all parameters, up to the next header or the closing tag "[/STUDY n]"
+				while ((sFile.Length!=0) && (sFile[0]!='['))
 				{
 					ivapi.Param param = ReadParam(ref sFile);
 					info.Add(param);
@@ -1496,7 +1496,7 @@ namespace ivapiimpl
 						break;
 						
 					case EViewerParameters.ON_RIGHT:
-						ParameterValue = ParameterValue.Length == 0 ? "True" : "False";
+						ParameterValue = ParameterValue.Length == 0 ? "True" : ParameterValue;
 						m_bRight = getBooleanValue(ParameterValue, m_bRight);
 						break;
 						
@@ -1526,7 +1526,7 @@ namespace ivapiimpl
 						m_bUseCurtain = boolValue == true;
 						break;
 					case EViewerParameters.LOAD_DIALOG:
-						ParameterValue = ParameterValue.Length == 0 ? "True" : "False";
+						ParameterValue = ParameterValue.Length == 0 ? "True" : ParameterValue;
 						bool? _boolValue = (bool?)m_bLoadDialog;
 						_boolValue = getBooleanValue(ParameterValue, _boolValue);
 						m_bLoadDialog = _boolValue == true;
@@ -2021,7 +2021,7 @@ namespace ivapiimpl
                                     break;
                                 }
 
-                                miv_subfolder = line.Substring(iPos+1);
+                                miv_subfolder = line.Substring(iPos+1).Trim();
 
                                 break;
                             }

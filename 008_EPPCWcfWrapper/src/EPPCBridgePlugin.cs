@@ -238,8 +238,7 @@ namespace EPPCWcfWrapper
             Configuration configuration = null;
             string exeConfigPath = this.GetType().Assembly.Location;
        
-            // Seconds. When TryParse fails it leaves this at 0, so the open timeout becomes zero
-            // rather than 30.
+            // Seconds. TryParse leaves this at 0 when it fails, so the default is written again.
             int connectionTimeout = 30;    
             try
             {
@@ -259,6 +258,7 @@ namespace EPPCWcfWrapper
                     !int.TryParse(configurationValue.Value, out connectionTimeout))
                 {    
                     LogMessage("EPPCBridgePlugin: Failed to read ConnectionTimeout value from config", true); 
+                    connectionTimeout = 30;
                 } 
             }
             
@@ -609,19 +609,20 @@ namespace EPPCWcfWrapper
                 {
                     outMsg += ',' + objectId.ToString();
 
+                    // Any keepalive reply answers the pending poll, during a launch too.
+                    if (objectId.ToString() == ECHOPAC_KEEPALIVE_ID && PendingVResponse > 0)
+                    {
+                        while(PendingVResponse > 0)
+                        {
+                           System.Threading.Interlocked.Decrement(ref PendingVResponse);
+                        }
+                    }
+
                     // A keepalive reply counts as alive only when no launch is in flight; replies
                     // during a launch wait for "wakeup".
                     if (objectId.ToString() == ECHOPAC_KEEPALIVE_ID && 0 == LaunchingStudy)
                     {
                         LogMessage("EPPCPolling|| Polling response from EchoPAC received", false);
-
-                        if(PendingVResponse > 0)
-                        {
-                            while(PendingVResponse > 0)
-                            {
-                               System.Threading.Interlocked.Decrement(ref PendingVResponse);
-                            }
-                        }
 
                         NotificationCallback("ECHOPAC_ALIVE", null, null);
 

@@ -7,10 +7,11 @@ namespace ObdaNia
     public partial class LoginForm : Form
     {
         /// <summary>
-        /// Created on the first login attempt and reused on retries, so a changed server text after
-        /// the first attempt has no effect.
+        /// Created on the first login attempt and reused on retries to the same server; a changed
+        /// server text gets a new one.
         /// </summary>
         public IClientAPI m_ClientAPI;
+        private string m_clientAPIServer;
         public Object m_loginSession;
         public string m_strServer; // server name or IP address to connect to
         public string m_strUser; // User credentials to be saved in the properties
@@ -118,8 +119,18 @@ namespace ObdaNia
             // This single save also keeps the two check box flags, which are written only here.
             Properties.Settings.Default.Save();
 
-            if (null == m_ClientAPI)
-            {m_ClientAPI = ClientServices.CreateClientAPI(server_textBox.Text);}
+            if (null == m_ClientAPI || m_clientAPIServer != server_textBox.Text)
+            {
+                // Creating it may deploy the viewer first, which can fail.
+                try
+                {m_ClientAPI = ClientServices.CreateClientAPI(server_textBox.Text);}
+                catch (JALRITOException exception)
+                {
+                    MessageBox.Show(exception.Message);
+                    return;
+                }
+                m_clientAPIServer = server_textBox.Text;
+            }
 
             if (null == m_ClientAPI)
             {

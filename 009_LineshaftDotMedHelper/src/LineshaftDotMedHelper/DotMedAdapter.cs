@@ -208,8 +208,8 @@ namespace LineshaftDotMedHelper
 
 				if (payload.Trim().Length == 0)
 				{
-					// This exception is caught by the handler below, so callers only ever receive
-					// ET_SERIALIZEFAILED, including when the payload is empty or missing.
+					// Passed on as it is by the handler below, so callers can tell an empty or
+					// missing payload from a deserialization error.
 					throw new DotMedAdapterException(ErrorType.ET_SOURCEREQNOTFOUND, "Source request not found");
 				}
 
@@ -217,10 +217,14 @@ namespace LineshaftDotMedHelper
 				
 				return pr;
 			}
+			catch (DotMedAdapterException ex) when (ex.Type == ErrorType.ET_SOURCEREQNOTFOUND)
+			{
+				throw;
+			}
 			catch (Exception ex)
 			{
 				Trace.WriteLine(ex.ToString());
-				// Every failure, including a deserialization error, is reported with the same
+				// Every other failure, including a deserialization error, is reported with the same
 				// error type; the details go only to Trace.
 				throw(new DotMedAdapterException( ErrorType.ET_SERIALIZEFAILED,"Serialize failed" ));
 			}
@@ -959,12 +963,12 @@ namespace LineshaftDotMedHelper
 		/// <param name="parms">OpenStudyParams object</param>
 		public void AddStudyParms( PublishRequest req, OpenStudyParams parms )
 		{
-			// Booleans are sent as the lowercase text "true"/"false". A null cdp or asDone array
-			// makes ConvertAll throw.
-			string[] strCdpArray = Array.ConvertAll(parms.cdp,
+			// Booleans are sent as the lowercase text "true"/"false". A null cdp array is sent
+			// empty, a null asDone array not at all.
+			string[] strCdpArray = parms.cdp == null ? new string[0] : Array.ConvertAll(parms.cdp,
 				delegate(bool element) { return (element == true ? "true" : "false"); });
 
-			string[] strAsDoneArray = Array.ConvertAll(parms.asDone,
+			string[] strAsDoneArray = parms.asDone == null ? null : Array.ConvertAll(parms.asDone,
 				delegate(bool element) { return (element == true ? "true" : "false"); });
 
 			req.AddDataElementString("LANGUAGE", DataType.STRING, DeliveryType.STRING, parms.langID.ToString());
