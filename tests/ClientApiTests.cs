@@ -135,6 +135,13 @@ namespace ObdaNia.Tests
                 m_layout.Install("3.1", "Miv2Lib.exe");
                 StandIn.Run("ln", "-s Miv2Lib.exe \"" + Path.Combine(m_layout.ProgramMiv, "3.1", "MIV2Lib.exe") + "\"");
                 ClientServices.Deploy(server.Server);
+
+                // A client API whose library is missing is deployed first: here the deployment
+                // installs nothing, and for a server that does not answer it fails.
+                Directory.SetCurrentDirectory(m_layout.Root);
+                Assert.Null(ClientServices.CreateClientAPI(server.Server));
+                Assert.Equal(ErrorType.ET_DEPLOYMENT_FAILED, Assert.ThrowsAny<JALRITOException>(() => ClientServices.CreateClientAPI("127.0.0.1:" + StandIn.FreePort())).Type);
+                Directory.SetCurrentDirectory(StandIn.Bin);
             }
         }
 
@@ -249,6 +256,7 @@ namespace ObdaNia.Tests
             Assert.NotNull(byPassword.m_loginSession);
             Assert.Equal("alice", Find<TextBox>(new LoginForm(), "username_textBox").Text);
             Assert.Equal(m_server.Server, Find<TextBox>(new LoginForm(), "server_textBox").Text);
+            Assert.Empty(MessageBoxes(Form("bob", "a&b=c+d %").Login));
 
             LoginForm byToken = Form("alice", "", token: true);
             Assert.NotEqual("", Find<TextBox>(byToken, "TokenID_textBox").Text);
@@ -271,6 +279,15 @@ namespace ObdaNia.Tests
             LoginForm wrongPassword = Form("alice", "wrong");
             Assert.Equal(new[] { "Login failed!" }, MessageBoxes(wrongPassword.Login));
             Assert.Null(wrongPassword.m_loginSession);
+            // A wrong server, then the right one.
+            string wrongServer = "127.0.0.1:" + StandIn.FreePort();
+            File.AppendAllText(Path.Combine(m_layout.UserMiv, "version.ini"), "[SERVER " + wrongServer + "]\nMIV=2.0\n");
+            LoginForm retried = Form("alice", "secret");
+            Find<TextBox>(retried, "server_textBox").Text = wrongServer;
+            Assert.Equal(new[] { "Login failed!" }, MessageBoxes(retried.Login));
+            Find<TextBox>(retried, "server_textBox").Text = m_server.Server;
+            Assert.Empty(MessageBoxes(retried.Login));
+            Assert.NotNull(retried.m_loginSession);
             LoginForm wrongToken = Form("alice", "", token: true);
             Find<TextBox>(wrongToken, "TokenID_textBox").Text = Guid.NewGuid().ToString();
             Assert.Equal(new[] { "Login failed!" }, MessageBoxes(wrongToken.Login));

@@ -102,9 +102,16 @@ namespace ObdaNia.Tests
         [Fact]
         public void WorkstationGoneIsReportedDown()
         {
-            WriteConfig("<add key=\"EchoPACNotRespondingInterval\" value=\"200\"/>");
+            // A study that takes a second to load, polled every 200 ms: the polls meanwhile are
+            // answered, so none of them, nor the first after the wakeup, reports the workstation down.
+            m_workstation.Dispose();
+            m_workstation = new EchoLoaderProcess("7.1 1000");
+            WriteConfig("<add key=\"EchoPACNotRespondingInterval\" value=\"200\"/><add key=\"EchoPACWakeupTimeoutInterval\" value=\"5000\"/>");
             m_wrapper.ProcessMessage(m_launchFile);
-            Expect("EPPCState,3,wakeup");
+            Func<string, Func<string, bool>> upUntil = expected => answer => { Assert.NotEqual("ECHOPAC_DOWN", answer); return answer == expected; };
+            Expect(upUntil("EPPCState,3,wakeup"), "wakeup");
+            Expect(upUntil("SWVersion,888,7.1"), "a poll answered after the wakeup");
+            Expect(upUntil("SWVersion,888,7.1"), "the next poll answered");
 
             m_workstation.Dispose();
             m_workstation = null;

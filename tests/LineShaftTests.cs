@@ -90,6 +90,10 @@ namespace ObdaNia.Tests
             {
                 wrapper = new LineShaftWrapper.LineShaftWrapper("srv:81");
                 var reporting = new ReportingWrapper.ReportingWrapper("Tests");
+                // The failure in another display language.
+                var localized = new System.Runtime.InteropServices.COMException("Der RPC-Server ist nicht verfügbar.", unchecked((int)0x800706BA));
+                Assert.Throws<LineShaftNotRunningException>(() => ((LineShaftWrapper.LineShaftWrapper)wrapper).HandleComException(localized));
+                Assert.Throws<ReportingWrapper.LineShaftNotRunningException>(() => reporting.HandleComException(localized));
                 hub.Kill();
                 Assert.Throws<LineShaftNotRunningException>(() => wrapper.InvokeAPI(m_adapter.CreateSubscribeRequest("T", "Tests.1")));
                 Assert.Throws<ReportingWrapper.LineShaftNotRunningException>(() => reporting.InvokeAPI("<dictate />"));

@@ -94,7 +94,7 @@ namespace ObdaNia.Tests
     /// <summary>The echo workstation stand-in (bin/EchoLoader.exe) under the process name EchoLoader.</summary>
     public sealed class EchoLoaderProcess : StandIn
     {
-        public EchoLoaderProcess() : base(NamedRuntime("EchoLoader"), "\"" + Path.Combine(Bin, "EchoLoader.exe") + "\" 7.1") { }
+        public EchoLoaderProcess(string arguments = "7.1") : base(NamedRuntime("EchoLoader"), "\"" + Path.Combine(Bin, "EchoLoader.exe") + "\" " + arguments) { }
     }
 
     /// <summary>

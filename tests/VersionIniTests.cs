@@ -15,7 +15,7 @@ namespace ObdaNia.Tests
             public static string Viewer(string server) { FindViewerVersion(server, ""); return m_ViewerExecutable; }
         }
 
-        const string Ini = "[MIV]\nVERSION=1.0\n[SERVER other:80]\nMIV=3.0\n[SERVER srv:81]\nMIV=2.0\n";
+        const string Ini = "[MIV]\nVERSION=1.0\n[SERVER other:80]\nMIV=3.0\n[SERVER srv:81]\nMIV = 2.0\n";
 
         [Fact]
         public void ServerSectionNamesTheViewerFolder()
@@ -29,6 +29,8 @@ namespace ObdaNia.Tests
                 Assert.EndsWith(@"\2.0\Miv2Lib.exe", ClientApiFactory.Viewer("srv:81"));
                 var missing = Assert.Throws<NotSupportedException>(() => new LineShaftWrapper.LineShaftWrapperFactory().CreateLineShaftWrapperAPI("srv:81"));
                 Assert.Contains(@"\2.0\LineShaftWrapper.dll does not exist", missing.Message);
+                // A library path without the library's name is no folder of it.
+                Assert.Null(new AlveVia.Factory().CreateClientAPI("srv:81", @"\nowhere\Renamed.dll"));
             }
         }
 

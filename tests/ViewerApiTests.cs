@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -52,6 +53,7 @@ namespace ObdaNia.Tests
             ISelvatiaViewerAPI api = Create(m_server.Server);
             ISessionID session = api.Login("alice", "secret", "MAIN");
             Assert.True(session.Valid());
+            Assert.True(api.Login("bob", "a&b=c+d %", "MAIN").Valid());
             Assert.Equal(";jsessionid=" + session.ID + "?exid=" + session.ExID + "&", session.SessionEx());
 
             ISessionID byToken = api.Login("alice", "alice-token", "default", "MAIN");
@@ -79,6 +81,7 @@ namespace ObdaNia.Tests
             Assert.Equal("markReviewed", priors[0]["status"].val);
             Assert.Equal("CHEST PA", priors[1]["description"].val);
             Assert.Null(priors[1]["status"]);
+            Assert.Null(priors[1]["error message"]);
             Assert.Equal(0, api.GetPriorList(session, Study("1000", EStudyType.StudyID)).Count);
         }
 
@@ -93,6 +96,10 @@ namespace ObdaNia.Tests
             Assert.Equal("7", api.GetParameter("LANGUAGE_ID"));
             Assert.Equal("0", api.GetParameter("WEBDX"));
             Assert.Equal("5", api.GetParameter("/study_click_time"));
+            api.SetParameter("ON_RIGHT", "1");
+            api.SetParameter("LOAD_DIALOG", "true");
+            Assert.Equal("True", api.GetParameter("ON_RIGHT"));
+            Assert.Equal("1", api.GetParameter("LOAD_DIALOG"));
             Assert.True(api.RemoveParameter("/study_click_time"));
             Assert.False(api.RemoveParameter("/study_click_time"));
             Assert.Equal("", api.GetParameter("/study_click_time"));
@@ -149,6 +156,21 @@ namespace ObdaNia.Tests
                 // Commands to the viewer are thread messages, which need user32.
                 Assert.ThrowsAny<TypeLoadException>(() => context.SwapPanes());
             }
+
+            // Messages and an exit after start with nobody subscribed.
+            using (var quiet = new ivapiimpl.ContextID())
+            {
+                quiet.OnViewerMessage((IntPtr)ESelvatiaViewerAPI.ID_IVAPI_MSG_VIEWER_READY, (IntPtr)4242);
+                quiet.OnViewerMessage((IntPtr)ESelvatiaViewerAPI.ID_IVAPI_MSG_RECEIVED_MAPPED_FILE, IntPtr.Zero);
+                quiet.OnViewerMessage((IntPtr)ESelvatiaViewerAPI.ID_IVAPI_MSG_RECEIVED_REPORT_FILE, IntPtr.Zero);
+                var message = System.Windows.Forms.Message.Create(IntPtr.Zero, (int)ESelvatiaViewerAPI.ID_VIEWER_SENDER_OBJECT, (IntPtr)ESelvatiaViewerAPI.ID_IVAPI_MSG_RECEIVED_REPORT_FILE, IntPtr.Zero);
+                Assert.True(quiet.PreFilterMessage(ref message));
+                var exited = new ManualResetEvent(false);
+                quiet.ContextProcess.StartInfo = new System.Diagnostics.ProcessStartInfo("true") { UseShellExecute = false };
+                quiet.ContextProcess.Exited += (s, e) => exited.Set();
+                quiet.ContextProcess.Start();
+                Assert.True(exited.WaitOne(5000));
+            }
         }
 
         [Fact]
@@ -194,28 +216,67 @@ namespace ObdaNia.Tests
             Assert.Equal(ErrorType.ET_NOSERVERAVAILABLE, Fails(() => Create("127.0.0.1:" + StandIn.FreePort()).Login("alice", "secret", "MAIN")).Type);
         }
 
-        [Fact]
-        public void UnparsableStudyListIsRefused()
+        /// <summary>A server on a free port that answers each of its connections with the same raw answer.</summary>
+        static TcpListener Answering(string answer, int connections)
         {
-            // A server that answers every call with a session and a body that is no study list.
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             new Thread(() =>
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < connections; i++)
                     using (TcpClient client = listener.AcceptTcpClient())
                     {
                         NetworkStream stream = client.GetStream();
                         var reader = new StreamReader(stream);
                         while (!string.IsNullOrEmpty(reader.ReadLine())) { }
-                        byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nsessionId: S1\r\nexid: X1\r\nContent-Length: 7\r\nConnection: close\r\n\r\ngarbage");
-                        stream.Write(answer, 0, answer.Length);
+                        byte[] bytes = Encoding.ASCII.GetBytes(answer);
+                        stream.Write(bytes, 0, bytes.Length);
                     }
             }) { IsBackground = true }.Start();
+            return listener;
+        }
 
+        [Fact]
+        public void UnparsableStudyListIsRefused()
+        {
+            // A server that answers every call with a session and a body that is no study list.
+            TcpListener listener = Answering("HTTP/1.1 200 OK\r\nsessionId: S1\r\nexid: X1\r\nContent-Length: 7\r\nConnection: close\r\n\r\ngarbage", 2);
             ISelvatiaViewerAPI api = Create("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
             ISessionID session = api.Login("alice", "secret", "MAIN");
             Assert.Equal(ErrorType.ET_PRIORLISTPARSE, Fails(() => api.GetPriorList(session, Study("1002", EStudyType.StudyID))).Type);
+            listener.Stop();
+        }
+
+        [Fact]
+        public void HttpHelpersGetAndReadBodiesWholeOrInChunks()
+        {
+            // No proxy and no request body, as the constructor allows.
+            var http = new CCWUVIntDecl.HttpBaseClass("", "", null, 0, null);
+            string url = "http://" + m_server.Server + "/downloads/version.ini";
+            string text = File.ReadAllText(Path.Combine(StandIn.Bin, "downloads", "version.ini"));
+            Assert.Equal(text, http.GetFinalResponse(url, "", "GET", false));
+
+            // A buffer smaller than the body takes the next part of it on each call.
+            var response = (HttpWebResponse)http.CreateWebRequest(url, new System.Collections.Specialized.NameValueCollection(), "GET", false).GetResponse();
+            var read = new List<byte>();
+            byte[] buffer = new byte[16];
+            bool more = false, done;
+            do
+            {
+                done = http.GetResponseBody(response, ref buffer, ref more);
+                read.AddRange(buffer.Take(Math.Min(buffer.Length, text.Length - read.Count)));
+            } while (!done && read.Count < text.Length);
+            response.Close();
+            Assert.True(done);
+            Assert.Equal(text, Encoding.ASCII.GetString(read.ToArray()));
+
+            // A body of unknown length is read to its end.
+            TcpListener listener = Answering("HTTP/1.1 200 OK\r\nConnection: close\r\n\r\nwhole body", 1);
+            response = (HttpWebResponse)http.CreateWebRequest("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/", new System.Collections.Specialized.NameValueCollection(), "GET", false).GetResponse();
+            buffer = null;
+            Assert.True(http.GetResponseBody(response, ref buffer, ref more));
+            Assert.Equal("whole body", Encoding.ASCII.GetString(buffer));
+            response.Close();
             listener.Stop();
         }
 

@@ -4,7 +4,8 @@
 // the client's NotificationCallback from what it was sent: the parameter name, the id it got, and
 // the value (the version given on the command line, the run state, a confirmed option). The
 // plug-in checks that a process named EchoLoader runs, so it is started under that name (README).
-//   usage: EchoLoader.exe [version]
+// Given a wakeup time, it answers a wakeup that long after it was asked, as a study takes to load.
+//   usage: EchoLoader.exe [version] [wakeup milliseconds]
 using System;
 using System.ServiceModel;
 using System.Threading;
@@ -17,6 +18,7 @@ namespace EchoLoader
     class WorkstationService : IWcfPackageServiceAsync
     {
         public static string Version = "1.0";
+        public static int WakeupMilliseconds;
         static string s_runState = EPPCKeywords.Sleep;
 
         static void Answer(string paramName, int id, object data)
@@ -36,6 +38,12 @@ namespace EchoLoader
             {
                 // Waking up loads the launch file (data); going to sleep closes the study.
                 s_runState = (string)objId;
+                if (s_runState == EPPCKeywords.Wakeup && WakeupMilliseconds > 0)
+                {
+                    var callback = OperationContext.Current.GetCallbackChannel<IWcfPackageServiceAsyncCallback>();
+                    System.Threading.Tasks.Task.Delay(WakeupMilliseconds).ContinueWith(delay => callback.NotificationCallback(message, id, EPPCKeywords.Wakeup));
+                    return;
+                }
                 Answer(message, id, s_runState);
             }
             else
@@ -54,6 +62,7 @@ namespace EchoLoader
         static void Main(string[] args)
         {
             if (args.Length > 0) WorkstationService.Version = args[0];
+            if (args.Length > 1) WorkstationService.WakeupMilliseconds = int.Parse(args[1]);
             var host = new ServiceHost(typeof(WorkstationService));
             host.AddServiceEndpoint(typeof(IWcfPackageServiceAsync), new NetTcpBinding(SecurityMode.Transport, true), "net.tcp://localhost:8191/WcfDataChannel/");
             host.Open();

@@ -281,6 +281,7 @@ namespace ViewerServer
             return new Answer { Body = body.ToString() };
         }
 
+        /// <summary>"[STUDY n]" ... "[/STUDY n]" a prior, then a trailer of fields that belong to no study.</summary>
         static Answer StudyList(string ncd)
         {
             Dictionary<string, string> study = Study(ncd);
@@ -292,7 +293,9 @@ namespace ViewerServer
                 body.Append("[STUDY " + (i + 1) + "]\r\nncd=" + priors[i] + "\r\n");
                 foreach (var field in Study(priors[i]) ?? new Dictionary<string, string>())
                     if (field.Key != "priors") body.Append(field.Key + "=" + field.Value + "\r\n");
+                body.Append("[/STUDY " + (i + 1) + "]\r\n");
             }
+            body.Append("\r\nerror message=0\r\n");
             return new Answer { Body = body.ToString() };
         }
 
