@@ -110,9 +110,7 @@ namespace ivapiimpl
         private EPatientsFolderSettings? m_PatientsFolder = EPatientsFolderSettings.Never;
         private string m_UserName = "";
 
-        /* IVAPIPerformaceEnhancment Changes Start */
         private Dictionary<string, PerformanceData> m_dictionaryFunctionTime = new Dictionary<string, PerformanceData>();
-        /* IVAPIPerformaceEnhancment Changes End */
 
 		//*******************************************************************
 		public SelvatiaViewerAPI(String server, String viewer_executable) 
@@ -147,9 +145,7 @@ namespace ivapiimpl
 		public override ivapi.ISessionID Login(String Name, String Password, String Institution)
 		//*******************************************************************
 		{
-            /* IVAPIPerformaceEnhancment Changes Start */
             UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_USERNAME_PASSWORD_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 		
 			string strMethod="SelvatiaViewerAPI - Login:  name=" + Name + " pswd=***" + " institution=" + Institution + "\n";
 			Trace.WriteLine(strMethod);
@@ -201,17 +197,13 @@ namespace ivapiimpl
 			if (sess.ExID == null)
 				throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "# null session ExID");
 
-            /* IVAPIPerformaceEnhancment Changes Start */
             UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_USERNAME_PASSWORD_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			return sess;
 		}
 
         public override ivapi.ISessionID Login(string sUserName, string sTokenID, string sConfigName, string sInstitution)
 	    {
-	        /* IVAPIPerformaceEnhancment Changes Start */
             UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_TOKEN_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 
 	        const string method = "GET";
 			String url;
@@ -277,9 +269,7 @@ namespace ivapiimpl
 			if (sess.ExID == null)
 				throw new IIVAPIException(ivapi.ErrorType.ET_UNKNOWN, "# null session ExID");
 
-            /* IVAPIPerformaceEnhancment Changes Start */
             UpdateFunctionTimeDictionary(ShortFunctionNames.LOGIN_TOKEN_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			return sess;
 		}
 
@@ -290,7 +280,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXT_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 
             ivapi.IContextID viewingContext = OpenStudyContextEx(session, study, comparison_list, in_focus, on_right, 0);
 
@@ -305,7 +294,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_LANGID_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes Start */
             List<KeyValuePair<string, string>> parameters = new List<KeyValuePair<string, string>>();
 			parameters.Add(new KeyValuePair<string, string>("IN_FOCUS"		, in_focus.ToString()	)); 
 			parameters.Add(new KeyValuePair<string, string>("ON_RIGHT"		, on_right.ToString()	)); 
@@ -324,7 +312,6 @@ namespace ivapiimpl
         //*******************************************************************
         {
             UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_CDP_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
             List<KeyValuePair<string, string>> parameters = new List<KeyValuePair<string, string>>();
             parameters.Add(new KeyValuePair<string, string>("IN_FOCUS", in_focus.ToString()));
             parameters.Add(new KeyValuePair<string, string>("ON_RIGHT", on_right.ToString()));
@@ -344,7 +331,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_PARAMLIST_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 
             // new viewer - expecting a valid sessionId
 			if (!session.Valid())
@@ -399,9 +385,7 @@ namespace ivapiimpl
 			{
 				if (viewingContext.ContextProcess.Start())
 				{
-					/* IVAPIPerformaceEnhancment Changes Start */
                     ClearFunctionTimeDictionary();
-                    /* IVAPIPerformaceEnhancment Changes End */
 
 					m_Viewers.Add(viewingContext);
 					viewingContext.OnClose +=      new ivapi.OnWindowMessage(Context_OnClose);
@@ -436,9 +420,7 @@ namespace ivapiimpl
 						viewingContext = null;
 					}
 					CheckAndCloseCurtain();
-                    /* IVAPIPerformaceEnhancment Changes Start */
                     UpdateFunctionTimeDictionary(ShortFunctionNames.OPENSTUDYCONTEXTEX_PARAMLIST_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
-                    /* IVAPIPerformaceEnhancment Changes End */
 					return viewingContext;
 				}
 				else
@@ -461,7 +443,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.SWAPPANES_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			string strMethod="SelvatiaViewerAPI - SwapPanes\n";
 			Trace.WriteLine(strMethod);
 
@@ -477,7 +458,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSEALLVIEWERS_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			// Close all viewers owned by this api
 			Process[] processes = System.Diagnostics.Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(m_ViewerExecutable));
 		    foreach (Process p in processes)
@@ -491,7 +471,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESTUDYUISTATE_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			switch (flag)
 			{
 				case ivapi.UIFlags.ID_UI_Activate:
@@ -510,7 +489,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{	
             UpdateFunctionTimeDictionary(ShortFunctionNames.CLOSESTUDYCONTEXT_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 		    string asDoneStr = asDone ? "true" :"false";
 			string strMethod="SelvatiaViewerAPI - CloseStudyContext: session="+session.ID+" asDone="+asDoneStr+"\n";
 			Trace.WriteLine(strMethod);
@@ -531,9 +509,7 @@ namespace ivapiimpl
 		public override void Logout(ivapi.ISessionID session)
 		//*******************************************************************
 		{
-            /* IVAPIPerformaceEnhancment Changes Start */
             UpdateFunctionTimeDictionary(ShortFunctionNames.LOGOUT_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			string strMethod="SelvatiaViewerAPI - Logout: session="+session.ID+"\n";
 			Trace.WriteLine(strMethod);
 
@@ -545,7 +521,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.STUDYCONTEXTINFOCUS_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			if (context != null)
 			{
 				string strMethod="SelvatiaViewerAPI - StudyContextInFocus: session="+session.ID+"\n";
@@ -652,7 +627,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESERVERIP_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			m_Server = new_ip;
             UpdateFunctionTimeDictionary(ShortFunctionNames.CHANGESERVERIP_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
@@ -663,7 +637,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.GETPRIORLIST_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			string strMethod="SelvatiaViewerAPI - GetPriorList: session="+session.ID+"study= " + study.ID + "\n";
 			Trace.WriteLine(strMethod);
 
@@ -685,7 +658,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.DISPLAYSTUDY_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			if (context != null)			
 			{			
 				context.Focus(); // strong requirements for windows focus to succeed !!!!!				
@@ -961,7 +933,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.MARKSTUDY_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			string strMethod="SelvatiaViewerAPI - MarkStudy: session="+session.ID+"study= " + study.ID + mark+"\n";
 			Trace.WriteLine(strMethod);
 
@@ -1186,7 +1157,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_TRANSID_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			context.AcknowledgeReport(flag, sTransactionID);
             UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_TRANSID_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
@@ -1195,7 +1165,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			context.AcknowledgeReport(flag);
             UpdateFunctionTimeDictionary(ShortFunctionNames.ACKNOWLEDGEREPORT_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 		}
@@ -1371,7 +1340,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes Start */
             ivapi.IContextID viewer = LaunchViewer(session, new List<KeyValuePair<string, string>>());
             UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
 			return viewer;
@@ -1382,7 +1350,6 @@ namespace ivapiimpl
 		//*******************************************************************
 		{
             UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_INPUTSWITCHLIST_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 			// new viewer - expecting a valid sessionId
 			if (!session.Valid())
 				throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "Session not valid");
@@ -1411,9 +1378,7 @@ namespace ivapiimpl
 			{
 				if (viewingContext.ContextProcess.Start())
 				{
-                    /* IVAPIPerformaceEnhancment Changes Start */
                     ClearFunctionTimeDictionary();
-                    /* IVAPIPerformaceEnhancment Changes End */
 
                     m_Viewers.Add(viewingContext);
 					viewingContext.OnClose +=      new ivapi.OnWindowMessage(Context_OnClose);
@@ -1430,9 +1395,7 @@ namespace ivapiimpl
 						return null;
 					}
 					CheckAndCloseCurtain();
-                    /* IVAPIPerformaceEnhancment Changes Start */
                     UpdateFunctionTimeDictionary(ShortFunctionNames.LAUNCHVIEWER_INPUTSWITCHLIST_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
-                    /* IVAPIPerformaceEnhancment Changes End */
 
 					return viewingContext;
 				}
@@ -1457,9 +1420,7 @@ namespace ivapiimpl
 		{
 			try
 			{
-                /* IVAPIPerformaceEnhancment Changes Start */
                 UpdateFunctionTimeDictionary(ShortFunctionNames.SETPARAMETER_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-                /* IVAPIPerformaceEnhancment Changes End */
 
 				EViewerParameters parameter = (EViewerParameters)Enum.Parse(typeof(EViewerParameters), ParameterName.Trim().Replace("/", "").Replace("-", ""), true);
 				switch (parameter)
@@ -1558,9 +1519,7 @@ namespace ivapiimpl
 					    }
 					    break;
 				}
-                /* IVAPIPerformaceEnhancment Changes Start */
                 UpdateFunctionTimeDictionary(ShortFunctionNames.SETPARAMETER_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
-                /* IVAPIPerformaceEnhancment Changes End */
 			}
 			catch (ArgumentException)
 			{
@@ -1576,9 +1535,7 @@ namespace ivapiimpl
 						viewerSwitches.Add(ParameterName, ParameterValue);
 					}
 				}
-                /* IVAPIPerformaceEnhancment Changes Start */
                 UpdateFunctionTimeDictionary(ShortFunctionNames.SETPARAMETER_API, ivapi.PerfDataUpdateType.END_TIME, get_current_time());
-                /* IVAPIPerformaceEnhancment Changes End */
 			}
 		}
 
@@ -1751,7 +1708,6 @@ namespace ivapiimpl
         //*******************************************************************
         {
             UpdateFunctionTimeDictionary(ShortFunctionNames.REMOVEPARAMETER_API, ivapi.PerfDataUpdateType.START_TIME, get_current_time());
-            /* IVAPIPerformaceEnhancment Changes End */
 
             // remove all switches starting with / or -
             if (ParameterName.StartsWith("/") || ParameterName.StartsWith("-") || ParameterName.Length == 0)
@@ -2057,7 +2013,6 @@ namespace ivapiimpl
                 System.Diagnostics.Trace.WriteLine(viewerFolder);
             }
         }
-        /* IVAPIPerformaceEnhancment Changes Start */
         private double get_current_time()
         {
             TimeSpan diff = System.DateTime.UtcNow.Subtract(new System.DateTime(1970, 1, 1, 0, 0, 0));
@@ -2281,7 +2236,6 @@ namespace ivapiimpl
             }
             return false;
         }
-        /* IVAPIPerformaceEnhancment Changes End */
 
 		private void SplitServerIPandSite(ref string serverForDisplay, ref string site)
 		{
