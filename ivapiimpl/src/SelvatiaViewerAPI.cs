@@ -405,16 +405,16 @@ namespace ivapiimpl
 						viewingContext.Dispose(); // release handlers
 						switch (viewingContext.ViewerError())
 						{
-							case 3: // ERR_STD_NOT_FOUND
+							case (int)ESelvatiaViewerErrorCode.ID_VIEWER_ERROR_STUDY_NOT_FOUND:
 								throw new IIVAPIException(ivapi.ErrorType.ET_STUDY_NOT_FOUND, "StudyID not found");
 	
-							case 4: // ERR_SERVER_UNAVAILABLE
+							case (int)ESelvatiaViewerErrorCode.ID_VIEWER_ERROR_SERVER_NOT_AVAILABLE:
 								throw new IIVAPIException(ivapi.ErrorType.ET_NOSERVERAVAILABLE, "Server not available");
 								
-							case 5: // ERR_SESSION_INVALID
+							case (int)ESelvatiaViewerErrorCode.ID_VIEWER_ERROR_SESSION_NOT_FOUND:
 								throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "Session not valid");
 								
-							case 6: // ERR_SESSION_IDLE_TOO_LONG
+							case (int)ESelvatiaViewerErrorCode.ID_VIEWER_ERROR_SESSION_EXPIRED:
 								throw new IIVAPIException(ivapi.ErrorType.ET_SESSIONNOTVALID, "Session Expired");
 						}
 						viewingContext = null;
