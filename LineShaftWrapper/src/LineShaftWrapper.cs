@@ -107,14 +107,14 @@ public class LineShaftWrapper : ILineShaftWrapperAPI
   
   public void KillAllViewers()
   {
-    Process[] pollGammaPlayes = Process.GetProcessesByName (System.IO.Path.GetFileNameWithoutExtension(Constants.VIEWER_EXE));
+    Process[] viewers = Process.GetProcessesByName (System.IO.Path.GetFileNameWithoutExtension(Constants.VIEWER_EXE));
     // A viewer that has exited since it was listed, or that this user may not end, is left alone.
-    foreach (Process gProc in pollGammaPlayes) {
-      try { gProc.Kill (); } catch (InvalidOperationException) { } catch (System.ComponentModel.Win32Exception) { }
+    foreach (Process viewer in viewers) {
+      try { viewer.Kill (); } catch (InvalidOperationException) { } catch (System.ComponentModel.Win32Exception) { }
     }
-    pollGammaPlayes = Process.GetProcessesByName (System.IO.Path.GetFileNameWithoutExtension(Constants.VIEWER_DEB_EXE));
-    foreach (Process gProc in pollGammaPlayes) {
-      try { gProc.Kill (); } catch (InvalidOperationException) { } catch (System.ComponentModel.Win32Exception) { }
+    viewers = Process.GetProcessesByName (System.IO.Path.GetFileNameWithoutExtension(Constants.VIEWER_DEB_EXE));
+    foreach (Process viewer in viewers) {
+      try { viewer.Kill (); } catch (InvalidOperationException) { } catch (System.ComponentModel.Win32Exception) { }
     }
   }
 

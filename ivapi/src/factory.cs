@@ -68,15 +68,15 @@ namespace ivapi
       {
 	string progfiles32 = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
 	string progfiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-	string promise = "";
+	string mivFolder = "";
 	// On 64-bit Windows the 32-bit program folder is preferred when it exists.
 	if (progfiles32 != null && Directory.Exists(progfiles32))
 	{
-	  promise = progfiles32 + @"\Selvatia.3\Miv";
+	  mivFolder = progfiles32 + @"\Selvatia.3\Miv";
 	}
 	else
 	{
-	  promise = progfiles + @"\Selvatia.3\Miv";
+	  mivFolder = progfiles + @"\Selvatia.3\Miv";
 	}
 
 	string localappdata = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
@@ -87,12 +87,12 @@ namespace ivapi
 	  string instSubDir = GetVersionFromFile("[SERVER " + server + "]", "MIV", localappdata + @"\Selvatia.3\Miv\version.ini");
 	  if (instSubDir.Length == 0)
 	  {
-	    instSubDir = GetVersionFromFile("[MIV]", "VERSION", promise + @"\version.ini");
+	    instSubDir = GetVersionFromFile("[MIV]", "VERSION", mivFolder + @"\version.ini");
 	  }
 
 	  if (instSubDir.Length > 0)
 	  {
-	    string dir = promise + @"\" + instSubDir;
+	    string dir = mivFolder + @"\" + instSubDir;
 	    string prog = dir + @"\Miv2Lib.exe";
 	    if (File.Exists(prog))
 	    {
