@@ -265,7 +265,7 @@ namespace ivapiimpl
 
                 // OnMessage gets the raw packed wParam after any specific event has been raised.
                 if (OnMessage != null)
-                    OnMessage(this, (nint)WParam);
+                    OnMessage(this, WParam);
             }
             else
             {
@@ -374,7 +374,7 @@ namespace ivapiimpl
                     // Done sends CLOSE with flags 0. Otherwise it sends CLOSEALLSTUDIES with the
                     // list's flags, so list is only read when asDone is false.
                     int iMessageID = asDone ? (int)ESelvatiaViewerAPI.ID_VIEWER_API_CMD_CLOSE : (int)ESelvatiaViewerAPI.ID_VIEWER_API_CMD_CLOSEALLSTUDIES;
-                    int flags = asDone ? (int)(0) : list.ToFlags();
+                    int flags = asDone ? 0 : list.ToFlags();
 
                     Win32API.PostThreadMessage(m_ViewerMainThreadId, (uint)ESelvatiaViewerAPI.ID_VIEWER_SENDER_OBJECT, iMessageID, flags);
                 }
@@ -423,7 +423,6 @@ namespace ivapiimpl
             
             m_hFileMapping = Win32API.CreateFileMappingW( Win32API.INVALID_HANDLE_VALUE, IntPtr.Zero,
                 /*PAGE_READWRITE*/0x04, 0, FileText.Length + 1, "StudyList" + this.ContextProcess.Id.ToString() );
-            int iErr = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
             
             // If creation fails, this throws before anything is mapped or posted.
             if (m_hFileMapping == IntPtr.Zero)
@@ -456,7 +455,7 @@ namespace ivapiimpl
                 IntPtr remoteHandle = new IntPtr(0);
                 // Duplication has to happen before CloseHandle below, so that the viewer's handle
                 // keeps the mapping object alive after this process releases its own.
-                bool nCopied = Win32API.DuplicateHandle(System.Diagnostics.Process.GetCurrentProcess().Handle, this.m_hFileMapping, this.ContextProcess.Handle, ref remoteHandle, 0xf001f, false, 0);
+                Win32API.DuplicateHandle(System.Diagnostics.Process.GetCurrentProcess().Handle, this.m_hFileMapping, this.ContextProcess.Handle, ref remoteHandle, 0xf001f, false, 0);
                 
                 if (m_pViewOfFile != IntPtr.Zero)
                     Win32API.UnmapViewOfFile(m_pViewOfFile);

@@ -9,7 +9,7 @@ namespace ivapiimpl
 
 
         /// <summary>
-        /// Only NM_STUDY_TYPE studies use the study ID as the NCDS; any other type leaves m_ncds
+        /// Only StudyID studies use the study ID as the NCDS; any other type leaves m_ncds
         /// empty.
         /// </summary>
         public PriorsResponse( ivapi.StudyID id )

@@ -188,8 +188,8 @@ namespace ivapiimpl
 			}
 			
 			SessionID sess = new SessionID();
-			sess.ID   = res.Headers["sessionId"] as String;
-			sess.ExID = res.Headers["exid"] as String;
+			sess.ID   = res.Headers["sessionId"];
+			sess.ExID = res.Headers["exid"];
 			res.Close();
 			http_req = null;
 			if (sess.ID == null)
@@ -260,8 +260,8 @@ namespace ivapiimpl
 			}
 
 			SessionID sess = new SessionID();
-			sess.ID = res.Headers["sessionId"] as String;
-			sess.ExID = res.Headers["exid"] as String;
+			sess.ID = res.Headers["sessionId"];
+			sess.ExID = res.Headers["exid"];
 			res.Close();
 			http_req = null;
 			if (sess.ID == null)
@@ -1482,13 +1482,13 @@ namespace ivapiimpl
 						break;
 						
 					case EViewerParameters.USE_CURTAIN:
-						bool? boolValue = (bool?)m_bUseCurtain;
+						bool? boolValue = m_bUseCurtain;
 						boolValue = getBooleanValue(ParameterValue, boolValue);
 						m_bUseCurtain = boolValue == true;
 						break;
 					case EViewerParameters.LOAD_DIALOG:
 						ParameterValue = ParameterValue.Length == 0 ? "True" : ParameterValue;
-						bool? _boolValue = (bool?)m_bLoadDialog;
+						bool? _boolValue = m_bLoadDialog;
 						_boolValue = getBooleanValue(ParameterValue, _boolValue);
 						m_bLoadDialog = _boolValue == true;
 						break;
