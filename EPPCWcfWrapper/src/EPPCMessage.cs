@@ -20,15 +20,11 @@ namespace EPPCWcfWrapper
         // ------------------------------------------------------------------------------
         public static EPPCMessage DeSerialize(string p_requestXML)
         {
-            // Only used to get the type for XmlSerializer; it is replaced by the deserialized
-            // result.
-            EPPCMessage ser = new EPPCMessage();
-            XmlSerializer xmlSer = new XmlSerializer(ser.GetType());
+            XmlSerializer xmlSer = new XmlSerializer(typeof(EPPCMessage));
 
             using (System.IO.StringReader stringReader = new System.IO.StringReader(p_requestXML))
             {
-                ser = (EPPCMessage)xmlSer.Deserialize(stringReader);
-                return ser;
+                return (EPPCMessage)xmlSer.Deserialize(stringReader);
             }
         }
 
@@ -37,8 +33,6 @@ namespace EPPCWcfWrapper
         {
 
             XmlSerializer xmlSer = new XmlSerializer(msg.GetType());
-
-            StringBuilder sb = new StringBuilder();
 
             XmlWriterSettings settings = new XmlWriterSettings();
             // Little-endian UTF-16 without a BOM; the output is returned as a .NET string and is

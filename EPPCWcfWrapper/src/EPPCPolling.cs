@@ -59,7 +59,6 @@ namespace EPPCWcfWrapper
 
         private void ExecutePolling(Object stateInfo)
         {
-            PollingStateObject state = (PollingStateObject)stateInfo;
             plugin.SendVersionRequest(ECHOPAC_KEEPALIVE_ID); 
         }
 
