@@ -94,7 +94,7 @@ namespace ReportingWrapper
                 do
                 {
                     toCheck = tmp;
-                    OnNotify newVal = (OnNotify)(object)Delegate.Combine(toCheck, value);
+                    OnNotify newVal = (OnNotify)Delegate.Combine(toCheck, value);
                     tmp = System.Threading.Interlocked.CompareExchange<OnNotify>(ref this.OnNotifyEvent, newVal, toCheck);
                 }
                 while ((object)tmp != (object)toCheck);
@@ -107,7 +107,7 @@ namespace ReportingWrapper
                 do
                 {
                     toCheck = tmp;
-                    OnNotify newVal = (OnNotify)(object)Delegate.Remove(toCheck, value);
+                    OnNotify newVal = (OnNotify)Delegate.Remove(toCheck, value);
                     tmp = System.Threading.Interlocked.CompareExchange<OnNotify>(ref this.OnNotifyEvent, newVal, toCheck);
                 }
                 while ((object)tmp != (object)toCheck);
