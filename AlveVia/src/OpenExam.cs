@@ -62,7 +62,7 @@ namespace AlveVia
         {
             lock (m_ExamLock)
             {
-                string strExamId = string.Empty; ;
+                string strExamId = string.Empty;
                 if (strId.Length > 0)
                 {
                     // Only the ID from the most recent SetCurrentExam matches; older IDs give an

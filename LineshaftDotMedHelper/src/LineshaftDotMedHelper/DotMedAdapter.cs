@@ -189,7 +189,6 @@ namespace LineshaftDotMedHelper
 			// recognise the root element.
 			xml = xml.Replace("p1:publishRequest", "publishRequest");
 			xml = xml.Replace("p1:notifyRequest", "notifyRequest");
-			xml = xml.Replace("p1:notifyRequest", "notifyRequest");
 		}
 
 
