@@ -4,8 +4,7 @@ namespace CCWUVIntDecl
 {
     public class exportImageInfo 
     {
-        /* Beta1.3 feature (8/13/09)
-         * This structure is used for a precise export feature during OpenStudyEx
+        /* This structure is used for a precise export feature during OpenStudyEx
          */
         private string m_label;
         private string m_description;
