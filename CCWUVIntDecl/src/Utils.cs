@@ -17,16 +17,16 @@ namespace CCWUVIntDecl
 
             // On 64-bit Windows this variable names the 32-bit Program Files folder; on a 32-bit
             // system it is unset, so the code falls back to the ordinary Program Files folder.
-            string x64Programs = System.Environment.GetEnvironmentVariable("ProgramFiles(x86)");
-            string x86Programs = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            string programFilesX86 = System.Environment.GetEnvironmentVariable("ProgramFiles(x86)");
+            string programFiles = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
 
-            if (!string.IsNullOrEmpty(x64Programs) && Directory.Exists(x64Programs))
+            if (!string.IsNullOrEmpty(programFilesX86) && Directory.Exists(programFilesX86))
             {
-                pth = x64Programs + "\\Selvatia.3\\MIV";
+                pth = programFilesX86 + "\\Selvatia.3\\MIV";
             }
-            else if (!string.IsNullOrEmpty(x86Programs) && Directory.Exists(x86Programs))
+            else if (!string.IsNullOrEmpty(programFiles) && Directory.Exists(programFiles))
             {
-                pth = x86Programs + "\\Selvatia.3\\MIV";
+                pth = programFiles + "\\Selvatia.3\\MIV";
             }
 
             return pth;

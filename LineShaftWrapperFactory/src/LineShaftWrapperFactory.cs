@@ -77,18 +77,18 @@ namespace LineShaftWrapper
         {
             string platformDirectory = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
             string defaultDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-            string VIEWER_64 = "";
+            string viewerDirectory = "";
 
             if (platformDirectory != null &&
                 Directory.Exists(platformDirectory))
             {
                 // The 32-bit Program Files folder is preferred when it exists; otherwise the
                 // default Program Files folder is used.
-                VIEWER_64 = platformDirectory + Constants.SELVATIA_FOLDER;
+                viewerDirectory = platformDirectory + Constants.SELVATIA_FOLDER;
             }
             else
             {
-                VIEWER_64 = defaultDirectory + Constants.SELVATIA_FOLDER;
+                viewerDirectory = defaultDirectory + Constants.SELVATIA_FOLDER;
             }
 
             string appHomeDirectory = System.Environment.GetFolderPath(
@@ -102,13 +102,13 @@ namespace LineShaftWrapper
                 // is tried first, then the shared viewer install's [MIV] VERSION entry.
                 string versionFolder = GetVersionFromFile("[SERVER " + server + "]", "MIV", appHomeDirectory + "\\Selvatia.3\\Miv\\version.ini");
                 if (versionFolder.Length == 0)
-                    versionFolder = GetVersionFromFile("[MIV]", "VERSION", VIEWER_64 + "\\version.ini");
+                    versionFolder = GetVersionFromFile("[MIV]", "VERSION", viewerDirectory + "\\version.ini");
 
                 string text = string.Format("version found {0}", versionFolder);
                 Trace.WriteLine(text);
                 if (versionFolder.Length > 0)
                 {
-                    string versionPath = VIEWER_64 + "\\" + versionFolder;
+                    string versionPath = viewerDirectory + "\\" + versionFolder;
                     string apiDLL = versionPath + "\\" + Constants.LS_WRAPPER_DLL;
                     m_APIDll = apiDLL;
 
